@@ -1,0 +1,17 @@
+using DG.Tweening;
+using UnityEngine;
+
+public class Basics : MonoBehaviour
+{
+    public Transform cubeA;
+    public Transform cubeB;
+
+    private void Start()
+    {
+        DOTween.Init(false, true, LogBehaviour.ErrorsOnly); // Initialize DOTween
+
+        cubeA.DOMove(new Vector3(-2, 2, 0), 1).SetRelative().SetLoops(-1, LoopType.Yoyo); // Objects movement DOTween shortcut
+
+        DOTween.To(() => cubeB.position, x => cubeB.position = x, new Vector3(-2, 2, 0), 1).SetRelative().SetLoops(-1, LoopType.Yoyo); // DOTween more verbose equivalent
+    }
+}

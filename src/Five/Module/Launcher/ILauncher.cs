@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace Five.Module.Launcher
+{
+    public interface ILauncher
+    {
+        float GetProgress();
+        void Launch(GameObject go);
+    }
+}

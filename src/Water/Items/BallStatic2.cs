@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace Water.Items
+{
+    public class BallStatic2 : Item
+    {
+    }
+}

@@ -1,0 +1,11 @@
+/*
+ * Pinned shape using PinShapeBase's joint, mass and pivot setup unchanged.
+ */
+using UnityEngine;
+
+namespace Water.Items
+{
+  public class PinShape1 : PinShapeBase
+  {
+  }
+}

@@ -1,0 +1,12 @@
+/*
+ * Pinned shape using PinShapeBase's joint, mass and pivot setup unchanged.
+ */
+using UnityEngine;
+
+namespace Water.Items
+{
+  public class PinShape4 : PinShapeBase
+  {
+    
+  }
+}

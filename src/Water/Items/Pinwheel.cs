@@ -1,0 +1,11 @@
+/*
+ * Plain pinwheel piece; only its transform is saved and loaded.
+ */
+using UnityEngine;
+
+namespace Water.Items
+{
+  public class Pinwheel : Item
+  {
+  }
+}

@@ -1,0 +1,37 @@
+/*
+ * Shape piece whose one saved setting is a custom string, kept as JSON and returned by
+ * GetCustomData.
+ */
+using System;
+using UnityEngine;
+
+namespace Water.Items
+{
+  public class Shape5 : Item, ICustomData
+  {
+    public Data data;
+
+    public override void Deserialize(string data)
+    {
+      // An empty string keeps the current data rather than being parsed.
+      if (!string.IsNullOrEmpty(data))
+        this.data = JsonUtility.FromJson<Data>(data);
+    }
+
+    public override string Serialize()
+    {
+      return JsonUtility.ToJson(data);
+    }
+
+    public string GetCustomData()
+    {
+      return data.customData;
+    }
+
+    [Serializable]
+    public struct Data
+    {
+      public string customData;
+    }
+  }
+}

@@ -1,0 +1,11 @@
+/*
+ * Plain level piece; only its transform is saved and loaded.
+ */
+using UnityEngine;
+
+namespace Water.Items
+{  
+  public class TriangleStatic4 : Item
+  {
+  }
+}
