@@ -1,0 +1,37 @@
+// Starts the game in a terminal: boots it on a data folder, then reads the player's commands from standard input.
+using System;
+using System.IO;
+using UnityEngine;
+
+namespace Host
+{
+    public static class Program
+    {
+        public static void Main(string[] args)
+        {
+            string data = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".water");
+            for (int i = 0; i + 1 < args.Length; i++)
+            {
+                if (args[i] == "--data")
+                {
+                    data = args[i + 1];
+                }
+            }
+            Debug.Echo = true;
+            Start.Fresh(data);
+            Debug.Echo = true;
+            string line;
+            while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
+            {
+                try
+                {
+                    Console.Write(Start.Execute(line));
+                }
+                catch (Exception e)
+                {
+                    Console.WriteLine(e.GetBaseException().Message);
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,15 @@
+// Stands in for Unity Analytics (UnityEngine.Analytics): the switches are plain settings.
+namespace UnityEngine.Analytics
+{
+    public static class Analytics
+    {
+        public static bool enabled { get; set; } = true;
+        public static bool deviceStatsEnabled { get; set; } = true;
+        public static bool limitUserTracking { get; set; }
+    }
+
+    public static class PerformanceReporting
+    {
+        public static bool enabled { get; set; } = true;
+    }
+}

@@ -1,0 +1,48 @@
+// What every test starts from: a fresh process state on its own data folder (the tests run one at a time).
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests
+{
+    public abstract class Boot : IDisposable
+    {
+        protected readonly string dataPath = Path.Combine(Path.GetTempPath(), "water-tests", Guid.NewGuid().ToString("N"));
+
+        protected Boot()
+        {
+            Host.Start.Fresh(dataPath);
+        }
+
+        public virtual void Dispose()
+        {
+            Engine.Reset();
+            try
+            {
+                Directory.Delete(dataPath, true);
+            }
+            catch (IOException)
+            {
+            }
+        }
+
+        // Runs frames until the condition holds, letting real time pass for work done off the frame loop (HTTP).
+        protected static bool RunUntil(Func<bool> condition, float seconds = 10f)
+        {
+            DateTime end = DateTime.UtcNow.AddSeconds(seconds);
+            while (!condition())
+            {
+                if (DateTime.UtcNow > end)
+                {
+                    return false;
+                }
+                Engine.Frame();
+                System.Threading.Thread.Sleep(2);
+            }
+            return true;
+        }
+    }
+}
