@@ -130,7 +130,7 @@ namespace Water
         {
             Five.IAPManager.Instance.Purchase(iapId, (result) =>
             {
-                if (result == Five.IAPManager.PurchaseResult.Purchased)
+                if (result == Five.IAPManager.PurchaseResult.Success)
                     onPurchase(gameObject, true);
                 else
                     onPurchase(gameObject, false);

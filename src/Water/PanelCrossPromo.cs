@@ -83,7 +83,7 @@ namespace Water
 
                     if (prompt)
                     {
-                        CrossPromo.Thumbnail.Preload();
+                        CrossPromo.Thumbnail.Preload(false);
                         initialized = true;
 
                         ForceShow(minimumRaySpace);

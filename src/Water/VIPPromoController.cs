@@ -114,7 +114,7 @@ namespace Water
             IAPManager.Instance.Purchase(id, (result) => {
                 UpdateSubcriptionUI();
 
-                if (result == IAPManager.PurchaseResult.Succesful)
+                if (result == IAPManager.PurchaseResult.Success)
                 {
                     var popup = new MNPopup(Localization.GetText("vip_membership"), Localization.GetText("thank_you_iap"));
                     popup.AddAction(Localization.GetText("ok"), () => {});

@@ -25,7 +25,8 @@ namespace UnityEngine.Purchasing
 
     public enum PurchaseFailureReason
     {
-        PaymentDeclined
+        PaymentDeclined,
+        UserCancelled
     }
 
     public enum PurchaseProcessingResult
