@@ -17,9 +17,8 @@ namespace Host
                     data = args[i + 1];
                 }
             }
-            Debug.Echo = true;
-            Start.Fresh(data);
-            Debug.Echo = true;
+            Start.Boot(data, true);
+            Console.Write(Start.Show());
             string line;
             while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
             {

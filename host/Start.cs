@@ -101,6 +101,16 @@ namespace Host
             return value;
         }
 
+        // Boots the game as the device would: a fresh process on the data folder, the scene table, then "Main".
+        public static void Boot(string dataPath, bool echo = false)
+        {
+            Fresh(dataPath);
+            Debug.Echo = echo;
+            Table.Register();
+            UnityEngine.SceneManagement.SceneManager.LoadScene("Main", UnityEngine.SceneManagement.LoadSceneMode.Single);
+            Engine.Run(1f);
+        }
+
         // ----- the player's commands -----
 
         public static string Execute(string line)
@@ -208,6 +218,8 @@ namespace Host
                     text.AppendLine("  " + label.name + ": " + label.text);
                 }
             }
+            Water.AppController app = Water.AppController.Instance;
+            text.AppendLine("coins: " + app.Coins + "  hints: " + app.Hints + "  level: " + app.CurrentLevel + "  stars: " + app.CurrentStars);
             return text.ToString();
         }
     }

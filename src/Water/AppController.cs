@@ -189,6 +189,7 @@ namespace Water
         public enum SubscriptionInfoState
         {
             Update,
+            Requested = Update,
             Error,
             Ready
         }
@@ -1184,7 +1185,7 @@ namespace Water
             CompleteLevel("main", level, stars, totalActivePlaytime);
         }
 
-        public void CompleteLevel(string levelClass, long level, int stars, float totalActivePlaytime)
+        public void CompleteLevel(string levelClass, long level, int stars = 0, float totalActivePlaytime = 0f)
         {
             YAdsController.ShowFullVideo(2,"胜利失败界面全屏视频");
             YAdsController.ShowInsert(1,"胜利失败界面插屏");

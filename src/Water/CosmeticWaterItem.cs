@@ -5,6 +5,7 @@ using UnityEngine.UI;
 using TMPro;
 using UnityEngine.Events;
 using Albeza;
+using Five;
 
 namespace Water
 {

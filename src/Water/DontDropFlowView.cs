@@ -5,7 +5,6 @@ using UnityEngine;
 using DG.Tweening;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
-using Extensions;
 using Five;
 using Albeza;
 

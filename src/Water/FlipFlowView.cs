@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Extensions;
 using Five;
 using Albeza;
 using Water.Items;

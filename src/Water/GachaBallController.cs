@@ -97,8 +97,8 @@ namespace Water
         {
             Albeza.AlbezaController.Instance.DisableInput();
 
-            if (sequence != null)
-                sequence.Complete();
+            if (this.sequence != null)
+                this.sequence.Complete();
 
             for (int i = 0; i < gachaBalls.Length; i++)
             {

@@ -8,7 +8,7 @@ using System.Text;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using Albeza.UI.CrossPromo;
+using static Albeza.UI.CrossPromo;
 using TMPro;
 
 namespace Water

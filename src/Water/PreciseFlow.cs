@@ -6,7 +6,6 @@ using Water.Items;
 using UnityEngine.SceneManagement;
 using UnityEngine;
 using DG.Tweening;
-using Five.Extensions;
 
 namespace Water
 {
@@ -56,7 +55,7 @@ namespace Water
 					manualSmile = true
 				};
 				newGlass.transform.SetParent(glass.transform.parent);
-				Destroy(glass.gameObject);
+				UnityEngine.Object.Destroy(glass.gameObject);
 				glass = newGlass;
 			}
 			public override void OnItemSpawned(Items.Item item)

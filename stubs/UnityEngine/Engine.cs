@@ -709,7 +709,7 @@ namespace UnityEngine
             }
             GameObject source = original as GameObject ?? ((Component)original).gameObject;
             Dictionary<Object, Object> map = new Dictionary<Object, Object>();
-            SceneData target = parent != null ? parent.root.go.sceneData : SceneManager.Active;
+            SceneData target = parent != null ? parent.root.go.sceneData : SceneManager.Creating;
             Suspend();
             GameObject clone;
             try

@@ -116,10 +116,15 @@ namespace UnityEngine
             return (T)Root(typeof(T));
         }
 
-        public static Component Root(Type type)
+        // A root object carrying type (and the other components named), with type's references filled.
+        public static Component Root(Type type, params Type[] others)
         {
             GameObject go = new GameObject(type.Name);
             Component c = Engine.AddComponent(go, type, true);
+            foreach (Type other in others)
+            {
+                Engine.AddComponent(go, other, true);
+            }
             Fill(c, 0);
             return c;
         }

@@ -1,0 +1,161 @@
+// The scene table: what the project's scene and prefab files would hold. Each scene names its root components;
+// a line sets what a job needs beyond blank placeholders (counts, values, layers, shapes, inspector wiring).
+using System;
+using Albeza;
+using Five;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.Events;
+using Water;
+using Water.Items;
+
+namespace Host
+{
+    public static class Table
+    {
+        public const int WaterLayer = 4;
+
+        public static void Register()
+        {
+            SceneTable.Clear();
+            SceneTable.Scene("Main", MainScene);
+            SceneTable.Scene("Game", GameScene);
+            foreach (string name in new[] { "BundleSnowPromo", "BundleStarterPromo", "BundleHappyPromo", "BundleSuperPromo" })
+            {
+                SceneTable.Scene(name, () => { });
+            }
+            Screen("Levels", typeof(LevelsController));
+            Screen("Challenges", typeof(ChallengesController));
+            Screen("Shop", typeof(ShopController));
+            Screen("Cosmetic", typeof(CosmeticController));
+            Screen("CosmeticPromo", typeof(CosmeticPromoController));
+            Screen("NotEnoughCoins", typeof(NotEnoughCoinsController));
+            Screen("Gacha", typeof(GachaController));
+            Screen("GachaBall", typeof(GachaBallController));
+            Screen("Settings", typeof(SettingsController));
+            Screen("GDPR", typeof(GDPRController));
+            Screen("Subscription", typeof(SubscriptionController));
+            Screen("VIPPromo", typeof(VIPPromoController));
+            Screen("CompleteStars", typeof(CompleteStarsController));
+            Screen("PreviewAnswer", typeof(PreviewAnswerController));
+            Screen("TutorialStars", typeof(TutorialController));
+            Screen("TutorialChallenges", typeof(TutorialChallengesController));
+            Screen("EventValentine2019Promo", typeof(EventValentine2019PromoController));
+            Screen("EventValentine2019", typeof(EventChallengeController), typeof(EventValentine2019Controller));
+            SceneTable.Prefab("Items/Pipe", () => Blank.Root(typeof(Pipe), typeof(AudioSource)).gameObject);
+            SceneTable.Prefab("Items/Glass", Glass);
+        }
+
+        private static void Screen(string name, params Type[] roots)
+        {
+            SceneTable.Scene(name, () =>
+            {
+                foreach (Type root in roots)
+                {
+                    Blank.Root(root);
+                }
+            });
+        }
+
+        // The first scene: the persistent objects in the order they wake, then the menu.
+        private static void MainScene()
+        {
+            Blank.Root<AudioManager>();
+            Blank.Root<Tracker>();
+            AlbezaController albeza = Blank.Root<AlbezaController>();
+            Blank.Child<Touchable>(albeza, "Input Blocker");
+            AppController app = Blank.Root<AppController>();
+            albeza.onSecurePrefsInitialized.AddPersistentListener(new UnityAction(app.OnSecurePrefsInitialized));
+            albeza.onInAppPurchaseInitialized.AddPersistentListener(new UnityAction<bool>(app.OnInAppPurchaseInitialized));
+            albeza.onButtonExClicked.AddPersistentListener(new UnityAction<Transform>(app.OnButtonExClicked));
+            Blank.Root<PanelFade>();
+            CameraEx camera = Blank.Root(typeof(CameraEx), typeof(Camera)) as CameraEx;
+            camera.tag = "MainCamera";
+            camera.transform.position = new Vector3(0f, 0f, -10f);
+            Blank.Root<CurrencyEffectController>();
+            Blank.Root<EventSystem>();
+
+            MainController main = Blank.Root<MainController>();
+            albeza.onShouldShowGDPRConsent.AddPersistentListener(new UnityAction(main.UpdateGDPRUI));
+            UnityEngine.Object.DestroyImmediate(main.pipe.gameObject);
+            main.pipe = UnityEngine.Object.Instantiate(Resources.Load<Pipe>("Items/Pipe"));
+            main.pipe.transform.position = new Vector3(0f, 3f);
+            main.pipe.data = new Pipe.Data { direction = Pipe.Direction.Bottom, velocity = 1f, spawnRadius = 0.05f, waterInterval = 0.05f, waterCount = 40 };
+            UnityEngine.Object.DestroyImmediate(main.glass.gameObject);
+            main.glass = UnityEngine.Object.Instantiate(Resources.Load<Glass>("Items/Glass"));
+            main.glass.rb.bodyType = RigidbodyType2D.Kinematic;
+            main.titleImage.transform.position = new Vector3(540f, 1100f);
+            main.buttonPlay.position = new Vector3(540f, 600f);
+            main.glassAnchor.position = new Vector3(540f, 850f);
+
+            WaterCamera water = Blank.Root<WaterCamera>();
+            water.waterRenderer.gameObject.AddComponent<MeshRenderer>();
+            Spawner spawner = Blank.Root<Spawner>();
+            spawner.pools.Add(new Spawner.Pool { key = "drop", prefab = Drop() });
+            spawner.pools.Add(new Spawner.Pool { key = "line", prefab = Line() });
+            spawner.pools.Add(new Spawner.Pool { key = "segment", prefab = Blank.Prefab(() => new GameObject("segment", typeof(BoxCollider2D))) });
+        }
+
+        private static void GameScene()
+        {
+            Blank.Root<GameController>();
+            Blank.Root<LevelController>();
+            DrawController draw = Blank.Root<DrawController>();
+            draw.hintPrefab = Blank.Prefab(() => Blank.Root(typeof(Hint), typeof(LineRenderer), typeof(BoxCollider2D)).gameObject).GetComponent<Hint>();
+            Blank.Root<LineCamera>();
+        }
+
+        // A drop of water: a small dynamic circle on layer Water, tagged Drop, returned to the pool when it falls away.
+        private static GameObject Drop()
+        {
+            return Blank.Prefab(() =>
+            {
+                GameObject drop = new GameObject("drop", typeof(Rigidbody2D), typeof(CircleCollider2D), typeof(WaterDrop), typeof(Rigidbody2DStopper));
+                drop.tag = "Drop";
+                drop.layer = WaterLayer;
+                drop.GetComponent<CircleCollider2D>().radius = 0.08f;
+                drop.GetComponent<Rigidbody2DStopper>().unSpawnOnDisabled = true;
+                return drop;
+            });
+        }
+
+        private static GameObject Line()
+        {
+            return Blank.Prefab(() =>
+            {
+                GameObject go = new GameObject("line", typeof(Rigidbody2D), typeof(LineRenderer));
+                Water.Line line = go.AddComponent<Water.Line>();
+                line.rb = go.GetComponent<Rigidbody2D>();
+                line.lineRenderer = go.GetComponent<LineRenderer>();
+                return go;
+            });
+        }
+
+        // A glass: a body with two walls and a floor, three water triggers from the bottom up, a face and a particle.
+        private static GameObject Glass()
+        {
+            Glass glass = (Glass)Blank.Root(typeof(Glass), typeof(Rigidbody2D), typeof(SpriteRenderer));
+            glass.rb = glass.GetComponent<Rigidbody2D>();
+            glass.glass = glass.GetComponent<SpriteRenderer>();
+            glass.waterLayerMask = LayerMask.GetMask("Water");
+            Wall(glass, new Vector2(-0.5f, 0f), new Vector2(0.1f, 1.2f));
+            Wall(glass, new Vector2(0.5f, 0f), new Vector2(0.1f, 1.2f));
+            Wall(glass, new Vector2(0f, -0.55f), new Vector2(1.1f, 0.1f));
+            glass.triggers = Blank.Children<CircleCollider2D>(glass, "Trigger", 3);
+            for (int i = 0; i < glass.triggers.Length; i++)
+            {
+                glass.triggers[i].isTrigger = true;
+                glass.triggers[i].radius = 0.15f;
+                glass.triggers[i].transform.localPosition = new Vector3(0f, -0.35f + 0.3f * i);
+            }
+            return glass.gameObject;
+        }
+
+        private static void Wall(Component parent, Vector2 position, Vector2 size)
+        {
+            BoxCollider2D wall = Blank.Child<BoxCollider2D>(parent, "Wall");
+            wall.transform.localPosition = position;
+            wall.size = size;
+        }
+    }
+}
