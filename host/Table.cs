@@ -1,12 +1,14 @@
 // The scene table: what the project's scene and prefab files would hold. Each scene names its root components;
 // a line sets what a job needs beyond blank placeholders (counts, values, layers, shapes, inspector wiring).
 using System;
+using System.Linq;
 using Albeza;
 using Five;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Events;
 using Water;
+using Water.Flows.Views;
 using Water.Items;
 
 namespace Host
@@ -42,6 +44,13 @@ namespace Host
             Screen("TutorialChallenges", typeof(TutorialChallengesController));
             Screen("EventValentine2019Promo", typeof(EventValentine2019PromoController));
             Screen("EventValentine2019", typeof(EventChallengeController), typeof(EventValentine2019Controller));
+            SceneTable.Prefab("Views/main", MainView);
+            SceneTable.Prefab("Views/dont_drop", () => Blank.Root<DontDropFlowView>().gameObject);
+            SceneTable.Prefab("Views/precise", () => Blank.Root<PreciseFlowView>().gameObject);
+            SceneTable.Prefab("Views/turn_on", () => Blank.Root<TurnOnFlowView>().gameObject);
+            SceneTable.Prefab("Views/flip", () => Blank.Root<FlipFlowView>().gameObject);
+            SceneTable.Prefab("Views/winter2018", () => { WinterFlowView view = Blank.Root<WinterFlowView>(); view.eventId = "winter2018"; return view.gameObject; });
+            SceneTable.Prefab("Views/valentine2019", () => { ValentineFlowView view = Blank.Root<ValentineFlowView>(); view.eventId = "valentine2019"; return view.gameObject; });
             SceneTable.Prefab("Items/Pipe", () => Blank.Root(typeof(Pipe), typeof(AudioSource)).gameObject);
             SceneTable.Prefab("Items/Glass", Glass);
         }
@@ -103,6 +112,17 @@ namespace Host
             DrawController draw = Blank.Root<DrawController>();
             draw.hintPrefab = Blank.Prefab(() => Blank.Root(typeof(Hint), typeof(LineRenderer), typeof(BoxCollider2D)).gameObject).GetComponent<Hint>();
             Blank.Root<LineCamera>();
+        }
+
+        // The main game's screen: three stars with their effects, and confetti for each star and the finish.
+        private static GameObject MainView()
+        {
+            MainFlowView view = Blank.Root<MainFlowView>();
+            view.stars = Blank.Children<CanvasGroup>(view, "Star", 3);
+            view.starEffects = Blank.Children<Transform>(view, "Star Effect", 3).Select(t => t.gameObject).ToArray();
+            view.confetti = Blank.Children<Transform>(view, "Confetti", 4).Select(t => t.gameObject).ToArray();
+            view.inkStars = Blank.Children<UnityEngine.UI.Image>(view, "Ink Star", 3);
+            return view.gameObject;
         }
 
         // A drop of water: a small dynamic circle on layer Water, tagged Drop, returned to the pool when it falls away.

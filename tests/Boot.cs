@@ -17,6 +17,22 @@ namespace Tests
             Host.Start.Fresh(dataPath);
         }
 
+        // Starts the game as the player does: the start's table and boot on this test's data folder.
+        protected void Launch()
+        {
+            Host.Start.Boot(dataPath);
+        }
+
+        protected static bool Loaded(string scene)
+        {
+            return UnityEngine.SceneManagement.SceneManager.GetSceneByName(scene).isLoaded;
+        }
+
+        protected static void AssertNoErrors()
+        {
+            Assert.DoesNotContain(Debug.Messages, m => m.StartsWith("Error") && m.Contains("Exception"));
+        }
+
         public virtual void Dispose()
         {
             Engine.Reset();

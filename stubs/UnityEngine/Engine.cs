@@ -71,6 +71,7 @@ namespace UnityEngine
         public static void Frame()
         {
             SceneManager.ProcessPending();
+            FlushDestroyed();
             Time.Advance(FrameTime);
             RunStarts();
             if (Time.deltaTime > 0f)
@@ -104,12 +105,22 @@ namespace UnityEngine
             Broadcast("LateUpdate");
             Broadcast("OnGUI");
             ResumeCoroutines(WaitKind.EndOfFrame);
-            foreach (Object o in destroyQueue.ToList())
-            {
-                DestroyNow(o);
-            }
-            destroyQueue.Clear();
+            FlushDestroyed();
             Input.EndFrame();
+        }
+
+        // Destroy takes effect at the end of the frame, and right after scene changes (objects destroyed with their scene).
+        private static void FlushDestroyed()
+        {
+            while (destroyQueue.Count > 0)
+            {
+                List<Object> due = destroyQueue.ToList();
+                destroyQueue.Clear();
+                foreach (Object o in due)
+                {
+                    DestroyNow(o);
+                }
+            }
         }
 
         // Sends OnApplicationPause(paused) to every live script, as the device does when the app goes to the background.
