@@ -13,7 +13,7 @@ using Water.Items;
 
 namespace Host
 {
-    public static class Table
+    public static partial class Table
     {
         public const int WaterLayer = 4;
 
@@ -53,7 +53,21 @@ namespace Host
             SceneTable.Prefab("Views/valentine2019", () => { ValentineFlowView view = Blank.Root<ValentineFlowView>(); view.eventId = "valentine2019"; return view.gameObject; });
             SceneTable.Prefab("Items/Pipe", () => Blank.Root(typeof(Pipe), typeof(AudioSource)).gameObject);
             SceneTable.Prefab("Items/Glass", Glass);
+            RegisterChallenges();
+            RegisterEvents();
+            RegisterShop();
+            RegisterCosmetics();
+            RegisterSettings();
         }
+
+        // Each area of the game adds or overrides its scenes and prefabs in its own file.
+        static partial void RegisterChallenges();
+        static partial void RegisterEvents();
+        static partial void RegisterShop();
+        static partial void RegisterCosmetics();
+        static partial void RegisterSettings();
+        static partial void MainSceneEvents(MainController main);
+        static partial void MainSceneCosmetics(MainController main);
 
         private static void Screen(string name, params Type[] roots)
         {
@@ -97,6 +111,9 @@ namespace Host
             main.buttonPlay.position = new Vector3(540f, 600f);
             main.glassAnchor.position = new Vector3(540f, 850f);
 
+            MainSceneEvents(main);
+            MainSceneCosmetics(main);
+
             WaterCamera water = Blank.Root<WaterCamera>();
             water.waterRenderer.gameObject.AddComponent<MeshRenderer>();
             Spawner spawner = Blank.Root<Spawner>();
@@ -111,6 +128,9 @@ namespace Host
             Blank.Root<LevelController>();
             DrawController draw = Blank.Root<DrawController>();
             draw.hintPrefab = Blank.Prefab(() => Blank.Root(typeof(Hint), typeof(LineRenderer), typeof(BoxCollider2D)).gameObject).GetComponent<Hint>();
+            draw.hintPrefab.boxCollider = draw.hintPrefab.GetComponent<BoxCollider2D>();
+            draw.hintPrefab.boxCollider.isTrigger = true;
+            draw.hintPrefab.lineRenderer = draw.hintPrefab.GetComponent<LineRenderer>();
             Blank.Root<LineCamera>();
         }
 
