@@ -99,13 +99,13 @@ namespace Host
             Blank.Root<EventSystem>();
 
             MainController main = Blank.Root<MainController>();
-            albeza.onShouldShowGDPRConsent.AddPersistentListener(new UnityAction(main.UpdateGDPRUI));
+            albeza.onShouldShowGDPRConsent.AddPersistentListener(new UnityAction(main.ShowGDPR));
             UnityEngine.Object.DestroyImmediate(main.pipe.gameObject);
-            main.pipe = UnityEngine.Object.Instantiate(Resources.Load<Pipe>("Items/Pipe"));
+            main.pipe = UnityEngine.Object.Instantiate(Resources.Load<Pipe>("Items/Pipe"), main.mainObjects);
             main.pipe.transform.position = new Vector3(0f, 3f);
             main.pipe.data = new Pipe.Data { direction = Pipe.Direction.Bottom, velocity = 1f, spawnRadius = 0.05f, waterInterval = 0.05f, waterCount = 40 };
             UnityEngine.Object.DestroyImmediate(main.glass.gameObject);
-            main.glass = UnityEngine.Object.Instantiate(Resources.Load<Glass>("Items/Glass"));
+            main.glass = UnityEngine.Object.Instantiate(Resources.Load<Glass>("Items/Glass"), main.mainObjects);
             main.glass.rb.bodyType = RigidbodyType2D.Kinematic;
             main.titleImage.transform.position = new Vector3(540f, 1100f);
             main.buttonPlay.position = new Vector3(540f, 600f);
@@ -127,10 +127,16 @@ namespace Host
             Blank.Root<GameController>();
             Blank.Root<LevelController>();
             DrawController draw = Blank.Root<DrawController>();
-            draw.hintPrefab = Blank.Prefab(() => Blank.Root(typeof(Hint), typeof(LineRenderer), typeof(BoxCollider2D)).gameObject).GetComponent<Hint>();
-            draw.hintPrefab.boxCollider = draw.hintPrefab.GetComponent<BoxCollider2D>();
-            draw.hintPrefab.boxCollider.isTrigger = true;
-            draw.hintPrefab.lineRenderer = draw.hintPrefab.GetComponent<LineRenderer>();
+            UnityEngine.Object.DestroyImmediate(draw.hintPrefab.gameObject);
+            draw.hintPrefab = Blank.Prefab(() =>
+            {
+                GameObject go = new GameObject("Hint", typeof(LineRenderer), typeof(BoxCollider2D));
+                Hint hint = go.AddComponent<Hint>();
+                hint.lineRenderer = go.GetComponent<LineRenderer>();
+                hint.boxCollider = go.GetComponent<BoxCollider2D>();
+                hint.boxCollider.isTrigger = true;
+                return go;
+            }).GetComponent<Hint>();
             Blank.Root<LineCamera>();
         }
 
@@ -142,6 +148,7 @@ namespace Host
             view.starEffects = Blank.Children<Transform>(view, "Star Effect", 3).Select(t => t.gameObject).ToArray();
             view.confetti = Blank.Children<Transform>(view, "Confetti", 4).Select(t => t.gameObject).ToArray();
             view.inkStars = Blank.Children<UnityEngine.UI.Image>(view, "Ink Star", 3);
+            view.tutorialGacha.gameObject.AddComponent<UnityEngine.UI.Image>();
             return view.gameObject;
         }
 
@@ -171,11 +178,13 @@ namespace Host
             });
         }
 
-        // A glass: a body with two walls and a floor, three water triggers from the bottom up, a face and a particle.
+        // A glass: a heavy body with two walls and a floor, three water triggers from the bottom up, a face and a particle.
         private static GameObject Glass()
         {
-            Glass glass = (Glass)Blank.Root(typeof(Glass), typeof(Rigidbody2D), typeof(SpriteRenderer));
+            GameObject go = new GameObject("Glass", typeof(Rigidbody2D), typeof(SpriteRenderer), typeof(Rigidbody2DStopper));
+            Glass glass = go.AddComponent<Glass>();
             glass.rb = glass.GetComponent<Rigidbody2D>();
+            glass.rb.mass = 5f;
             glass.glass = glass.GetComponent<SpriteRenderer>();
             glass.waterLayerMask = LayerMask.GetMask("Water");
             Wall(glass, new Vector2(-0.5f, 0f), new Vector2(0.1f, 1.2f));
@@ -188,6 +197,7 @@ namespace Host
                 glass.triggers[i].radius = 0.15f;
                 glass.triggers[i].transform.localPosition = new Vector3(0f, -0.35f + 0.3f * i);
             }
+            Blank.Fill(glass, 0);
             return glass.gameObject;
         }
 

@@ -1,7 +1,8 @@
 /*
- * Keyed object pool of the Game scene. Spawn hands out an active instance of the prefab registered
- * under a key, reusing an unspawned one when it can; UnSpawn deactivates an object at once and parks
- * it under the spawner, so pooled objects belong to the spawner's scene and go with it.
+ * Keyed object pool. Spawn hands out an active instance of the prefab registered under a key, reusing
+ * an unspawned one (with its scripts enabled again, as a fresh instance has them) when it can; UnSpawn
+ * deactivates an object at once and parks it under the spawner, so pooled objects belong to the
+ * spawner's scene and go with it.
  */
 using System;
 using System.Collections.Generic;
@@ -34,6 +35,10 @@ namespace Five
                     list.RemoveAt(list.Count - 1);
                     if (pooled != null)
                     {
+                        foreach (Behaviour behaviour in pooled.GetComponents<Behaviour>())
+                        {
+                            behaviour.enabled = true;
+                        }
                         pooled.SetActive(true);
                         return pooled;
                     }
