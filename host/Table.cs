@@ -119,6 +119,7 @@ namespace Host
             Spawner spawner = Blank.Root<Spawner>();
             spawner.pools.Add(new Spawner.Pool { key = "drop", prefab = Drop() });
             spawner.pools.Add(new Spawner.Pool { key = "line", prefab = Line() });
+            spawner.pools.Add(new Spawner.Pool { key = "steam", prefab = Blank.Prefab(() => new GameObject("steam", typeof(ParticleTimer))) });
             spawner.pools.Add(new Spawner.Pool { key = "segment", prefab = Blank.Prefab(() => new GameObject("segment", typeof(BoxCollider2D))) });
         }
 
@@ -161,6 +162,7 @@ namespace Host
                 drop.tag = "Drop";
                 drop.layer = WaterLayer;
                 drop.GetComponent<CircleCollider2D>().radius = 0.08f;
+                drop.GetComponent<Rigidbody2D>().mass = 0.05f;
                 drop.GetComponent<Rigidbody2DStopper>().unSpawnOnDisabled = true;
                 return drop;
             });
@@ -178,13 +180,12 @@ namespace Host
             });
         }
 
-        // A glass: a heavy body with two walls and a floor, three water triggers from the bottom up, a face and a particle.
+        // A glass: a body with two walls and a floor, three water triggers from the bottom up, a face and a particle.
         private static GameObject Glass()
         {
             GameObject go = new GameObject("Glass", typeof(Rigidbody2D), typeof(SpriteRenderer), typeof(Rigidbody2DStopper));
             Glass glass = go.AddComponent<Glass>();
             glass.rb = glass.GetComponent<Rigidbody2D>();
-            glass.rb.mass = 5f;
             glass.glass = glass.GetComponent<SpriteRenderer>();
             glass.waterLayerMask = LayerMask.GetMask("Water");
             Wall(glass, new Vector2(-0.5f, 0f), new Vector2(0.1f, 1.2f));

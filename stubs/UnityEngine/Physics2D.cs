@@ -47,8 +47,8 @@ namespace UnityEngine
         public Rigidbody2D rigidbody { get; internal set; }
         public ContactPoint2D[] contacts { get; internal set; }
         public Vector2 relativeVelocity { get; internal set; }
-        public GameObject gameObject => collider.gameObject;
-        public Transform transform => collider.transform;
+        public GameObject gameObject => rigidbody != null ? rigidbody.gameObject : collider.gameObject;
+        public Transform transform => gameObject.transform;
     }
 
     public struct ContactFilter2D
