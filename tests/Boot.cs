@@ -23,6 +23,22 @@ namespace Tests
             Host.Start.Boot(dataPath);
         }
 
+        // A remote value as the config service would deliver it; the other values stay as they are.
+        protected static void Remote(string collection, string id, string value)
+        {
+            global::Five.RemoteVars.Load((c, i, d) => c == collection && i == id ? value : global::Five.RemoteVars.Get<string>(c, i));
+        }
+
+        // Runs frames (virtual time only) until the condition holds.
+        protected static bool Until(Func<bool> condition, float seconds)
+        {
+            for (int frame = 0; frame < seconds * 60 && !condition(); frame++)
+            {
+                Engine.Frame();
+            }
+            return condition();
+        }
+
         protected static bool Loaded(string scene)
         {
             return UnityEngine.SceneManagement.SceneManager.GetSceneByName(scene).isLoaded;

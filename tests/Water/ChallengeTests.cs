@@ -22,20 +22,6 @@ namespace Tests.Water
 
         private static Glass LevelGlass => LevelController.Instance.GetComponentInChildren<Glass>();
 
-        // A remote value as the config service would deliver it; the other values stay as they are.
-        private static void Remote(string collection, string id, string value)
-        {
-            RemoteVars.Load((c, i, d) => c == collection && i == id ? value : RemoteVars.Get<string>(c, i));
-        }
-
-        private static bool Until(Func<bool> condition, float seconds)
-        {
-            for (int frame = 0; frame < seconds * 60 && !condition(); frame++)
-            {
-                Engine.Frame();
-            }
-            return condition();
-        }
 
         // Opens a challenge class from the menu's challenges screen; the seed keeps the pipes' water the same.
         private static void Open(string levelClass)

@@ -47,20 +47,6 @@ namespace Tests.Water
             Engine.Run(1f);
         }
 
-        // A remote value as the config service would deliver it; the other values stay as they are.
-        private static void Remote(string collection, string id, string value)
-        {
-            RemoteVars.Load((c, i, d) => c == collection && i == id ? value : RemoteVars.Get<string>(c, i));
-        }
-
-        private static bool Until(Func<bool> condition, float seconds)
-        {
-            for (int frame = 0; frame < seconds * 60 && !condition(); frame++)
-            {
-                Engine.Frame();
-            }
-            return condition();
-        }
 
         // Draws the level's stored path. The pipe's drops start at random offsets; the seed keeps a run's water the
         // same whatever ran before it.
