@@ -23,6 +23,13 @@ namespace Tests
             Host.Start.Boot(dataPath);
         }
 
+        // A button press as the player makes it: the handler, then half a second of frames.
+        protected static void Tap(string handler)
+        {
+            Host.Start.Tap(handler);
+            Engine.Run(0.5f);
+        }
+
         // A remote value as the config service would deliver it; the other values stay as they are.
         protected static void Remote(string collection, string id, string value)
         {

@@ -46,12 +46,6 @@ namespace Tests.Water
             return (long)(DateTime.UtcNow + fromNow - DateTime.UnixEpoch).TotalSeconds;
         }
 
-        private static void Tap(string handler)
-        {
-            Start.Tap(handler);
-            Engine.Run(0.5f);
-        }
-
         // Leaves the menu for the level select and comes back, which runs the menu's Start again.
         private static void BackToMenu()
         {

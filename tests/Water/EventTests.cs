@@ -35,21 +35,6 @@ namespace Tests.Water
             Engine.Run(1f);
         }
 
-        private static void Tap(string handler)
-        {
-            Start.Tap(handler);
-            Engine.Run(0.5f);
-        }
-
-        private static bool Until(Func<bool> condition, float seconds)
-        {
-            for (int i = 0; i < seconds * 60 && !condition(); i++)
-            {
-                Engine.Frame();
-            }
-            return condition();
-        }
-
         private static void OpenLevel(string eventId, long level)
         {
             GameController.SetGameInfo(eventId, level);

@@ -17,12 +17,6 @@ namespace Tests.Water
     public class SettingsTests : Boot
     {
         // The player's tap on a button, then half a second of frames.
-        private static void Tap(string button)
-        {
-            Start.Tap(button);
-            Engine.Run(0.5f);
-        }
-
         private static void OpenSettings()
         {
             Tap("AppController.OpenSettings");

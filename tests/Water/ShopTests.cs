@@ -53,12 +53,6 @@ namespace Tests.Water
         }
 
         // A button press as the start's "tap" command makes it: the handler, then half a second.
-        private static void Tap(string handler)
-        {
-            Start.Tap(handler);
-            Engine.Run(0.5f);
-        }
-
         private static void ClickTab(ShopController shop, int index)
         {
             shop.tabGroup.pages[index].tab.onClick.Invoke();
