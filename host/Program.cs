@@ -12,9 +12,23 @@ namespace Host
             string data = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".water");
             for (int i = 0; i + 1 < args.Length; i++)
             {
-                if (args[i] == "--data")
+                switch (args[i])
                 {
-                    data = args[i + 1];
+                    case "--data":
+                        data = args[i + 1];
+                        break;
+                    case "--remote":
+                        Start.Settings.Remote = args[i + 1];
+                        break;
+                    case "--subscription-server":
+                        Start.Settings.SubscriptionServer = args[i + 1];
+                        break;
+                    case "--cloud":
+                        Start.Settings.Cloud = args[i + 1];
+                        break;
+                    case "--consent":
+                        Start.Settings.Consent = args[i + 1];
+                        break;
                 }
             }
             Start.Boot(data, true);

@@ -15,6 +15,17 @@ namespace Host
     {
         private static Dictionary<FieldInfo, object> initial;
 
+        // The start's options, as the command line gives them; Boot hands each to its stand-in after the fresh state.
+        public sealed class Options
+        {
+            public string Remote;
+            public string SubscriptionServer;
+            public string Cloud;
+            public string Consent = "does-not-apply";
+        }
+
+        public static Options Settings = new Options();
+
         // A new process: every static of the game and the stand-ins back to its first value, no objects, no scenes.
         public static void Fresh(string dataPath)
         {

@@ -14,6 +14,7 @@ namespace Tests
 
         protected Boot()
         {
+            Host.Start.Settings = new Host.Start.Options();
             Host.Start.Fresh(dataPath);
         }
 
