@@ -118,6 +118,7 @@ namespace Host
             Fresh(dataPath);
             Debug.Echo = echo;
             Table.Register();
+            SwrveComponent.ResourcesFile = Settings.Remote;
             UnityEngine.SceneManagement.SceneManager.LoadScene("Main", UnityEngine.SceneManagement.LoadSceneMode.Single);
             Engine.Run(1f);
         }

@@ -1,13 +1,20 @@
-// Stands in for the Swrve SDK (global SwrveComponent, namespace SwrveUnity): events are logged; no remote values, so resources answer their defaults.
+// Stands in for the Swrve SDK (global SwrveComponent, namespace SwrveUnity): events are logged; the remote resources
+// are those that the operator set in a JSON file { "<collection>": { "<id>": "<value>", ... }, ... }, else the defaults.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
 using System.Linq;
+using System.Text.Json;
 using SwrveUnity;
 using UnityEngine;
 
 public class SwrveComponent : MonoBehaviour
 {
     public static SwrveComponent Instance { get; private set; }
+
+    // The operator's resources file (the start's --remote FILE); null: no resources.
+    public static string ResourcesFile;
 
     public SwrveSDK SDK;
 
@@ -21,6 +28,10 @@ public class SwrveComponent : MonoBehaviour
         Debug.Log("[Swrve] Init " + appId);
         SDK = new SwrveSDK();
         SDK.Initialised = true;
+        if (ResourcesFile != null)
+        {
+            SDK.ResourceManager.Resources = JsonSerializer.Deserialize<Dictionary<string, Dictionary<string, JsonElement>>>(File.ReadAllText(ResourcesFile));
+        }
         SwrveSDK sdk = SDK;
         Engine.Schedule(1, () =>
         {
@@ -57,8 +68,16 @@ namespace SwrveUnity
 
     public class SwrveResourceManager
     {
+        internal Dictionary<string, Dictionary<string, JsonElement>> Resources = new Dictionary<string, Dictionary<string, JsonElement>>();
+
         public T GetResourceAttribute<T>(string resourceId, string attributeName, T defaultValue)
         {
+            Dictionary<string, JsonElement> resource;
+            JsonElement value;
+            if (Resources.TryGetValue(resourceId, out resource) && resource.TryGetValue(attributeName, out value))
+            {
+                return (T)Convert.ChangeType(value.ToString(), typeof(T), CultureInfo.InvariantCulture);
+            }
             return defaultValue;
         }
     }

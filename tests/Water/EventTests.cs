@@ -61,14 +61,18 @@ namespace Tests.Water
 
         private static PanelEventPromo PromoPanel => MainController.Instance.eventPromo[0];
 
+        // The first window comes from the operator's remote file that the start names, as Swrve delivers it.
         [Fact]
         public void EventPanelsShowOnlyWhileTheRemoteWindowRuns()
         {
+            long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            Start.Settings.Remote = System.IO.Path.Combine(dataPath, "remote.json");
+            System.IO.File.WriteAllText(Start.Settings.Remote,
+                "{ \"valentine\": { \"start\": \"" + (now - 3600) + "\", \"finish\": \"" + (now + 216000) + "\" } }");
             Launch();
             Assert.False(ChallengePanel.gameObject.activeSelf);
             Assert.False(PromoPanel.gameObject.activeSelf);
 
-            RemoteWindow("valentine", TimeSpan.FromHours(-1), TimeSpan.FromDays(2.5));
             BackToMenu();
             Assert.True(ChallengePanel.gameObject.activeSelf);
             Assert.True(PromoPanel.gameObject.activeSelf);
