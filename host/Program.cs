@@ -45,6 +45,7 @@ namespace Host
                     Console.WriteLine(e.GetBaseException().Message);
                 }
             }
+            Start.Execute("pause");
         }
     }
 }

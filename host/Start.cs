@@ -119,6 +119,7 @@ namespace Host
             Debug.Echo = echo;
             Table.Register();
             SwrveComponent.ResourcesFile = Settings.Remote;
+            MaxSdkAndroid.Consent = (MaxSdkBase.ConsentDialogState)Enum.Parse(typeof(MaxSdkBase.ConsentDialogState), Settings.Consent.Replace("-", ""), true);
             UnityEngine.SceneManagement.SceneManager.LoadScene("Main", UnityEngine.SceneManagement.LoadSceneMode.Single);
             Engine.Run(1f);
         }
@@ -151,30 +152,44 @@ namespace Host
                     }
                     Engine.Run(0.5f);
                     return "";
+                case "pause":
+                case "resume":
+                    Engine.Pause(words[0] == "pause");
+                    Engine.Run(0.5f);
+                    return "";
                 case "wait":
                     Engine.Run(float.Parse(words[1], CultureInfo.InvariantCulture));
                     return "";
                 case "show":
                     return Show();
                 default:
-                    return "commands: tap Type.Method [args], drag x,y x,y ..., key escape, popup N, wait SECONDS, show, quit";
+                    return "commands: tap Type[N].Method [args], drag x,y x,y ..., key escape, popup N, pause, resume, wait SECONDS, show, quit";
             }
         }
 
-        // Calls a button handler on the active object of that type, as the inspector's wiring would.
+        // Calls a button handler on the active object of that type, as the inspector's wiring would: Type[N] names the
+        // N-th active one (from 1, in the order the scenes hold them), Type alone the first.
         public static object Tap(string typeAndMethod, params string[] args)
         {
             int dot = typeAndMethod.LastIndexOf('.');
-            Type type = Blank.FindType(typeAndMethod.Substring(0, dot));
+            string typeName = typeAndMethod.Substring(0, dot);
+            int index = 1;
+            int bracket = typeName.IndexOf('[');
+            if (bracket >= 0)
+            {
+                index = int.Parse(typeName.Substring(bracket + 1, typeName.Length - bracket - 2));
+                typeName = typeName.Substring(0, bracket);
+            }
+            Type type = Blank.FindType(typeName);
             string methodName = typeAndMethod.Substring(dot + 1);
             if (type == null)
             {
                 throw new ArgumentException("no such component: " + typeAndMethod);
             }
-            UnityEngine.Object target = UnityEngine.Object.FindObjectsOfType<Component>().FirstOrDefault(c => type.IsInstanceOfType(c));
+            UnityEngine.Object target = UnityEngine.Object.FindObjectsOfType<Component>().Where(c => type.IsInstanceOfType(c)).ElementAtOrDefault(index - 1);
             if (target == null)
             {
-                throw new InvalidOperationException("no active " + type.Name);
+                throw new InvalidOperationException("no active " + type.Name + (bracket >= 0 ? "[" + index + "]" : ""));
             }
             MethodInfo method = type.GetMethods(BindingFlags.Instance | BindingFlags.Public)
                 .First(m => m.Name == methodName && m.GetParameters().Length == args.Length);

@@ -1,4 +1,5 @@
-// The events area of the scene table: the valentine2019 challenge screen and bundle promo, and the menu's event panels.
+// The events area of the scene table: the winter2018 and valentine2019 challenge screens, the valentine bundle promo,
+// and the menu's event panels.
 using UnityEngine;
 using Water;
 
@@ -8,6 +9,7 @@ namespace Host
     {
         static partial void RegisterEvents()
         {
+            SceneTable.Scene("EventWinter2018", () => Blank.Root<EventChallengeController>().eventId = "winter2018");
             SceneTable.Scene("EventValentine2019", () =>
             {
                 EventChallengeController challenge = Blank.Root<EventChallengeController>();
@@ -28,7 +30,7 @@ namespace Host
         }
 
         // The menu's event panels: the bundle promo (time left only) first, as it is the one that opens on its own,
-        // then the challenge with its progress.
+        // then the challenges with their progress.
         static partial void MainSceneEvents(MainController main)
         {
             PanelEventCosmeticPromo promo = Blank.Child<PanelEventCosmeticPromo>(main.canvas, "Panel Event Valentine Promo");
@@ -42,7 +44,11 @@ namespace Host
             challenge.id = "valentine2019";
             challenge.popupSceneName = "EventValentine2019";
             challenge.progressVariableName = "level";
-            main.eventPromo = new PanelEventPromo[] { promo, challenge };
+            PanelEventPromo winter = Blank.Child<PanelEventPromo>(main.canvas, "Panel Event Winter");
+            winter.id = "winter2018";
+            winter.popupSceneName = "EventWinter2018";
+            winter.progressVariableName = "level";
+            main.eventPromo = new PanelEventPromo[] { promo, challenge, winter };
         }
     }
 }

@@ -22,10 +22,6 @@ namespace Host
             SceneTable.Clear();
             SceneTable.Scene("Main", MainScene);
             SceneTable.Scene("Game", GameScene);
-            foreach (string name in new[] { "BundleSnowPromo", "BundleStarterPromo", "BundleHappyPromo", "BundleSuperPromo" })
-            {
-                SceneTable.Scene(name, () => { });
-            }
             Screen("Levels", typeof(LevelsController));
             Screen("Challenges", typeof(ChallengesController));
             Screen("Shop", typeof(ShopController));

@@ -1,6 +1,7 @@
 /*
  * The "Challenges" screen opened from the menu. Play starts the current level of a challenge class
- * (dont_drop, precise, turn_on, flip) in the Game scene; Home (or Escape) goes back to the menu.
+ * (dont_drop, precise, turn_on, flip) in the Game scene, or its level 1 again once all its levels are won;
+ * Home (or Escape) goes back to the menu.
  */
 using Five;
 using UnityEngine;
@@ -26,6 +27,10 @@ namespace Water
         public void Play(string levelClass)
         {
             long level = Singleton<AppController>.Instance.GetLevelCurrent(levelClass);
+            if (level > Singleton<AppController>.Instance.GetLevelCount(levelClass))
+            {
+                level = 1;
+            }
 
             Singleton<Albeza.AlbezaController>.Instance.DisableInput();
             PanelFade.Show(() =>

@@ -1,8 +1,10 @@
 /*
  * The controller of an event's challenge screen. It names the event and starts the event's next
- * level: the level after the completed ones, in the Game scene, closing this screen.
+ * level: the level after the completed ones, in the Game scene, closing this screen. Back (or Escape)
+ * closes the screen and returns to the menu.
  */
 using Five;
+using UnityEngine;
 using UnityEngine.SceneManagement;
 
 namespace Water
@@ -17,6 +19,25 @@ namespace Water
 
             SceneManager.UnloadSceneAsync(gameObject.scene.name);
             SceneSingleton<MainController>.Instance.LoadScene("Game", true);
+        }
+
+        private void Update()
+        {
+            if (Input.GetKeyUp(KeyCode.Escape))
+            {
+                Back();
+            }
+        }
+
+        public void Back()
+        {
+            Singleton<Albeza.AlbezaController>.Instance.DisableInput();
+            PanelFade.Show(() =>
+            {
+                Singleton<Albeza.AlbezaController>.Instance.EnableInput();
+                SceneManager.UnloadSceneAsync(gameObject.scene.name);
+                SceneSingleton<MainController>.Instance.Start();
+            });
         }
     }
 }

@@ -1,4 +1,5 @@
-// Stands in for the AppLovin MAX SDK: it initialises on the next frame, an ad is always ready, and shown ads run their callbacks on the next frames.
+// Stands in for the AppLovin MAX SDK: it initialises on the next frame with the consent state that the start gives (the
+// player's region), an ad is always ready, and shown ads run their callbacks on the next frames.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -33,6 +34,7 @@ public class MaxSdkBase
 public class MaxSdkAndroid : MaxSdkBase
 {
     private static bool initialized;
+    public static ConsentDialogState Consent = ConsentDialogState.DoesNotApply;
     internal static Dictionary<string, BannerPosition> banners = new Dictionary<string, BannerPosition>();
     internal static HashSet<string> visibleBanners = new HashSet<string>();
 
@@ -47,7 +49,7 @@ public class MaxSdkAndroid : MaxSdkBase
         Engine.Schedule(1, () =>
         {
             initialized = true;
-            MaxSdkCallbacks.SdkInitialized(new SdkConfiguration { ConsentDialogState = ConsentDialogState.DoesNotApply });
+            MaxSdkCallbacks.SdkInitialized(new SdkConfiguration { ConsentDialogState = Consent });
         });
     }
 

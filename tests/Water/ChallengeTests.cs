@@ -222,6 +222,20 @@ namespace Tests.Water
             AssertNoErrors();
         }
 
+        // Winning the last level leaves the class past its count: Play starts level 1 again, with no tutorial.
+        [Fact]
+        public void DontDropWonToTheEndPlaysAgainFromLevelOne()
+        {
+            Launch();
+            AppController.Instance.ChooseLevel("dont_drop", 3);
+            AppController.Instance.SetChallengeCompleted("dont_drop", true);
+            Open("dont_drop");
+            Assert.Equal(1, GameController.Instance.CurrentLevel);
+            Assert.Equal("1/2", View<DontDropFlowView>().levelText.text);
+            Assert.False(View<DontDropFlowView>().tutorial.gameObject.activeSelf);
+            AssertNoErrors();
+        }
+
         [Theory]
         [InlineData(0, "Shop", 0)]
         [InlineData(100, "Game", 2)]

@@ -126,8 +126,7 @@ namespace Tests.Water
             Assert.Equal("1000", Item("water-02").textPrice.text);
             Assert.Equal(Rgb(Cosmetics.GetWater("water-02").color), Rgb(Item("water-02").waterColor.color));
 
-            Item("water-02").OnClick();
-            Engine.Run(0.5f);
+            Tap("CosmeticWaterItem[2].OnClick");
             Assert.Equal(500, AppController.Instance.Coins);
             Assert.Contains("player.unlockCosmetic", events);
             Assert.Equal(CosmeticController.State.Equipped, State(Item("water-02")));

@@ -140,6 +140,51 @@ namespace Tests.Water
         }
 
         [Fact]
+        public void TheWinterPanelOpensItsScreenWhosePlayStartsTheNextWinterLevel()
+        {
+            Launch();
+            RemoteWindow("winter", TimeSpan.FromHours(-1), TimeSpan.FromDays(1));
+            BackToMenu();
+            Events.IncrementProgress("winter2018", "level", 2f, true);
+            PanelEventPromo winter = MainController.Instance.eventPromo[2];
+            Assert.True(winter.gameObject.activeSelf);
+
+            winter.OnClick();
+            Engine.Run(1f);
+            Assert.True(Loaded("EventWinter2018"));
+            Tap("EventChallengeController.Play");
+            Engine.Run(1f);
+            Assert.False(Loaded("EventWinter2018"));
+            Assert.Equal("winter2018", GameController.Instance.CurrentGameClass);
+            Assert.Equal(3, GameController.Instance.CurrentLevel);
+            Assert.IsType<WinterFlowView>(GameController.Instance.View);
+            AssertNoErrors();
+        }
+
+        // Back on the valentine screen, Escape on the winter screen: each closes its screen and the menu starts again.
+        [Fact]
+        public void BackOrEscapeOnAnEventScreenReturnsToTheMenu()
+        {
+            Launch();
+            RemoteWindow("valentine", TimeSpan.FromHours(-1), TimeSpan.FromDays(1));
+            RemoteWindow("winter", TimeSpan.FromHours(-1), TimeSpan.FromDays(1));
+            BackToMenu();
+            ChallengePanel.OnClick();
+            Engine.Run(1f);
+            Tap("EventChallengeController.Back");
+            Engine.Run(1f);
+            Assert.Equal(1, UnityEngine.SceneManagement.SceneManager.sceneCount);
+
+            MainController.Instance.eventPromo[2].OnClick();
+            Engine.Run(1f);
+            Start.Key(KeyCode.Escape);
+            Engine.Run(1f);
+            Assert.Equal(1, UnityEngine.SceneManagement.SceneManager.sceneCount);
+            Assert.Null(MNPopup.Current);
+            AssertNoErrors();
+        }
+
+        [Fact]
         public void WinterLevelsGiveTheirRewardAndCountProgress()
         {
             Launch();

@@ -169,6 +169,31 @@ namespace Tests.Water
             AssertNoErrors();
         }
 
+        // The start says that the player's region needs consent: the first start opens the consent screen by itself, a
+        // refusal of both switches is kept by the next start, whose menu shows its GDPR panel (once the ads SDK has
+        // answered, when the menu opens again) without asking again.
+        [Fact]
+        public void WhereConsentAppliesTheFirstStartAsksAndARefusalIsKept()
+        {
+            Start.Settings.Consent = "applies";
+            Launch();
+            Assert.True(Until(() => Loaded("GDPR"), 2f));
+            Tap("GDPRController.ShowSettings");
+            Tap("ToggleSetting[1].OnClick");
+            Tap("ToggleSetting[2].OnClick");
+            Tap("GDPRController.AcceptNewSettings");
+            Tap("GDPRController.Understand");
+            Assert.False(Loaded("GDPR"));
+
+            Launch();
+            Tap("MainController.ChooseLevels");
+            Tap("LevelsController.Home");
+            Assert.False(Loaded("GDPR"));
+            Assert.False(AlbezaController.Instance.AnalyticsConsent || AlbezaController.Instance.AdsConsent);
+            Assert.True(MainController.Instance.panelGDPR.gameObject.activeSelf);
+            AssertNoErrors();
+        }
+
         [Fact]
         public void GdprSettingsShowTheStoredChoiceAndAcceptingBothSkipsTheSadPage()
         {
@@ -221,8 +246,7 @@ namespace Tests.Water
         }
 
         // The quit dialog's "yes" kills the process, so the start runs as a process of its own on this test's data folder.
-        [Fact]
-        public void QuitYesSavesProgressBeforeTheProcessEnds()
+        private string RunTheStart(string commands)
         {
             string host = Path.Combine(AppContext.BaseDirectory, "Host.dll");
             ProcessStartInfo info = new ProcessStartInfo("dotnet")
@@ -237,17 +261,47 @@ namespace Tests.Water
             info.ArgumentList.Add(dataPath);
             using (Process process = Process.Start(info))
             {
-                process.StandardInput.Write("tap MainController.ShowSettings\ntap SettingsController.ToggleMusic\ntap SettingsController.Back\n"
-                    + "key escape\npopup 2\nshow\n");
+                process.StandardInput.Write(commands);
                 process.StandardInput.Close();
                 System.Threading.Tasks.Task<string> error = process.StandardError.ReadToEndAsync();
                 string output = process.StandardOutput.ReadToEnd();
                 Assert.True(process.WaitForExit(60000));
-                Assert.NotEqual(0, process.ExitCode);
-                Assert.Contains("[Popup] chose 2) 是", output);
-                Assert.Single(output.Split('\n'), line => line.StartsWith("scenes:"));
                 Assert.DoesNotContain("Exception", output + error.Result);
+                return output;
             }
+        }
+
+        [Fact]
+        public void QuitYesSavesProgressBeforeTheProcessEnds()
+        {
+            string output = RunTheStart("tap MainController.ShowSettings\ntap SettingsController.ToggleMusic\ntap SettingsController.Back\n"
+                + "key escape\npopup 2\nshow\n");
+            Assert.Contains("[Popup] chose 2) 是", output);
+            Assert.Single(output.Split('\n'), line => line.StartsWith("scenes:"));
+
+            Launch();
+            Assert.True(AlbezaController.Instance.IsMuted);
+        }
+
+        // The start's quit leaves the app as a phone does: the pause saves a switch that nothing saved yet.
+        [Fact]
+        public void QuitPausesTheAppFirstSoTheNextStartKeepsTheMusicSwitch()
+        {
+            RunTheStart("tap MainController.ShowSettings\ntap SettingsController.ToggleMusic\nquit\n");
+            Launch();
+            Assert.True(AlbezaController.Instance.IsMuted);
+        }
+
+        [Fact]
+        public void ThePauseCommandSavesAndResumeCancelsTheReminders()
+        {
+            Launch();
+            OpenSettings();
+            Tap("SettingsController.ToggleMusic");
+            Start.Execute("pause");
+            int mark = Debug.Messages.Count;
+            Start.Execute("resume");
+            Assert.Contains("Log: [Notifications] cancelled all", LogSince(mark));
 
             Launch();
             Assert.True(AlbezaController.Instance.IsMuted);

@@ -93,9 +93,10 @@ namespace Tests.Water
             Engine.Run(1f);
         }
 
-        private static string PromoShown()
+        // The bundle promos that the menu opened this session: their scenes are not in the build, so the log names them.
+        private static string[] PromosShown()
         {
-            return Enumerable.Range(0, SceneManager.sceneCount).Select(i => SceneManager.GetSceneAt(i).name).LastOrDefault(n => n.EndsWith("Promo"));
+            return Debug.Messages.Where(m => m.StartsWith("Error: Scene 'Bundle")).Select(m => m.Split('\'')[1]).ToArray();
         }
 
         [Fact]
@@ -369,26 +370,26 @@ namespace Tests.Water
         {
             Launch();
             Launch();
-            Assert.Null(PromoShown());
+            Assert.Empty(PromosShown());
             Launch();
-            Assert.Equal("BundleSnowPromo", PromoShown());
-            Assert.Equal(0, SceneManager.GetSceneByName("BundleSnowPromo").rootCount);
+            Assert.Equal(new[] { "BundleSnowPromo" }, PromosShown());
             Start.Key(KeyCode.Escape);
-            Assert.Null(MNPopup.Current);
+            Assert.Equal(Localization.GetText("quit_confirm"), MNPopup.Current.message);
+            MNPopup.Choose(0);
 
             RemoteVars.Load((collection, id, value) => collection == "promo" && id == "interval" ? "10" : value);
             BackToMenu();
-            Assert.Equal("BundleSnowPromo", PromoShown());
+            Assert.Single(PromosShown());
             Engine.Run(10f);
             BackToMenu();
-            Assert.Equal("BundleStarterPromo", PromoShown());
+            Assert.Equal(new[] { "BundleSnowPromo", "BundleStarterPromo" }, PromosShown());
 
             SecurePrefs.SetBool(AppController.IAPBundle1Bought, true);
             AlbezaController.Instance.SaveProgress();
             Launch();
-            Assert.Equal("BundleSuperPromo", PromoShown());
+            Assert.Equal(new[] { "BundleSuperPromo" }, PromosShown());
             Launch();
-            Assert.Equal("BundleSnowPromo", PromoShown());
+            Assert.Equal(new[] { "BundleSnowPromo" }, PromosShown());
         }
 
         [Fact]
@@ -401,7 +402,7 @@ namespace Tests.Water
                 SecurePrefs.SetInt(AppController.PromoOrderPrefsKey, 4);
             });
             Assert.Equal(2, AppController.Instance.SessionOrder);
-            Assert.Equal("VIPPromo", PromoShown());
+            Assert.True(Loaded("VIPPromo"));
             VIPPromoController promo = UnityEngine.Object.FindObjectOfType<VIPPromoController>();
             Assert.Equal("$0.99", promo.vipMonthly.priceText.text);
             Assert.Equal("150", promo.perkRewardCoinsText.text);
