@@ -9,7 +9,9 @@ namespace Host
     {
         public static void Main(string[] args)
         {
-            string data = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".water");
+            string home = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
+            string data = Path.Combine(home, ".water");
+            Start.Settings.Cloud = Path.Combine(home, ".water-cloud");
             for (int i = 0; i + 1 < args.Length; i++)
             {
                 switch (args[i])

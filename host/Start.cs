@@ -116,6 +116,7 @@ namespace Host
         public static void Boot(string dataPath, bool echo = false)
         {
             Fresh(dataPath);
+            CloudStore.Folder = Settings.Cloud ?? System.IO.Path.Combine(dataPath, "cloud");
             Debug.Echo = echo;
             Table.Register();
             UnityEngine.SceneManagement.SceneManager.LoadScene("Main", UnityEngine.SceneManagement.LoadSceneMode.Single);

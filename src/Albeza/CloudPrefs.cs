@@ -1,7 +1,8 @@
 /*
- * Every setter ignores its arguments and Clear does nothing. The getters return an empty string,
- * zero or null, and Synchronize returns false, so callers always get these defaults. Apart from
- * GetBytes, the getters take no key.
+ * SetBytes, GetBytes and Synchronize go to the cloud key-value store (CloudStore): SetBytes holds the
+ * value by key, Synchronize writes the held values to the cloud and returns whether it worked, and
+ * GetBytes returns what the cloud holds for the key, or null. The other setters ignore their arguments
+ * and Clear does nothing; the other getters take no key and return an empty string or zero.
  */
 namespace Albeza
 {
@@ -39,16 +40,17 @@ namespace Albeza
 
 	    public static void SetBytes(string key, byte[] value)
 	    {
+	        CloudStore.Set(key, value);
 	    }
 
 	    public static byte[] GetBytes(string key)
 	    {
-	        return null;
+	        return CloudStore.Get(key);
 	    }
 
 	    public static bool Synchronize()
 	    {
-	        return false;
+	        return CloudStore.Synchronize();
 	    }
 
 	    public static void Clear()

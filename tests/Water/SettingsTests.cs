@@ -101,19 +101,13 @@ namespace Tests.Water
             AssertNoErrors();
         }
 
-        // CloudPrefs keeps nothing: Synchronize is always false and GetBytes always null, so the player only ever sees
-        // the save error and "no data"; the load that replaces progress and reloads Main cannot run.
+        // An empty cloud has no data; a save goes to the cloud folder, and a fresh data folder sharing it loads it back.
         [Fact]
-        public void CloudSaveReportsAnErrorAndLoadAsksThenFindsNoData()
+        public void CloudLoadFindsNoDataThenASaveLoadsBackOnAFreshDataFolder()
         {
+            Start.Settings.Cloud = Path.Combine(dataPath, "cloud");
             Launch();
-            AppController.Instance.AddCoins(120, "test");
             OpenSettings();
-
-            Tap("SettingsController.SaveProgress");
-            AssertPopup(Localization.GetText("error"), Localization.GetText("cloud_save_error"), Localization.GetText("ok"));
-            Choose(0);
-
             Tap("SettingsController.LoadProgress");
             AssertPopup(Localization.GetText("load"), Localization.GetText("load_progress_confirm"), Localization.GetText("load"), Localization.GetText("cancel"));
             Choose(1);
@@ -123,9 +117,21 @@ namespace Tests.Water
             Choose(0);
             AssertPopup(Localization.GetText("load"), Localization.GetText("cloud_load_no_data"), Localization.GetText("ok"));
             Choose(0);
-            Assert.Null(MNPopup.Current);
+
+            AppController.Instance.AddCoins(120, "test");
+            Tap("SettingsController.SaveProgress");
+            AssertPopup(Localization.GetText("save"), Localization.GetText("cloud_save_success"), Localization.GetText("ok"));
+            Choose(0);
+
+            Start.Boot(Path.Combine(dataPath, "device"));
+            Assert.Equal(0, AppController.Instance.Coins);
+            OpenSettings();
+            Tap("SettingsController.LoadProgress");
+            Choose(0);
+            AssertPopup(Localization.GetText("Load"), Localization.GetText("cloud_load_success"), Localization.GetText("ok"));
+            Choose(0);
+            Assert.False(Loaded("Settings"));
             Assert.Equal(120, AppController.Instance.Coins);
-            Assert.True(Loaded("Settings"));
             AssertNoErrors();
         }
 
