@@ -87,7 +87,7 @@ namespace Tests.Water
             Assert.Equal(3, AppController.Instance.CurrentStars);
             Assert.Equal(5, AppController.Instance.CurrentLevel);
             Assert.Equal(0, AppController.Instance.Coins);
-            Assert.Equal("3/33", View.starsText.text);
+            Assert.Equal("3/60", View.starsText.text);
             Assert.All(View.stars, s => Assert.Equal(1f, s.alpha));
             Assert.False(View.panelGame.gameObject.activeSelf);
             Assert.Contains("player.successLevel", events);
@@ -96,6 +96,43 @@ namespace Tests.Water
             Launch();
             Assert.Equal(3, AppController.Instance.GetLevelStars(4));
             Assert.Equal(5, AppController.Instance.CurrentLevel);
+        }
+
+        [Fact]
+        public void AfterLevelElevenNextLevelOpensTwelveAndItsPathWinsIt()
+        {
+            Launch();
+            for (int i = 1; i <= 10; i++)
+            {
+                AppController.Instance.CompleteLevel(i, 3, 0f);
+            }
+            Open(11, "ads", "complete_stars", "0");
+            Win();
+            Assert.Equal(12, AppController.Instance.CurrentLevel);
+            Start.Tap("MainFlowView.NextLevel");
+            Engine.Run(1.5f);
+            Assert.Equal(12, GameController.Instance.CurrentLevel);
+            Win();
+            Assert.Equal(3, AppController.Instance.GetLevelStars(12));
+            Assert.Equal(13, AppController.Instance.CurrentLevel);
+            AssertNoErrors();
+        }
+
+        [Fact]
+        public void AfterTheLastLevelNextLevelStaysOnItAndOpensTheLevelList()
+        {
+            Launch();
+            for (int i = 1; i <= 19; i++)
+            {
+                AppController.Instance.CompleteLevel(i, 3, 0f);
+            }
+            Open(20, "ads", "complete_stars", "0");
+            Win();
+            Start.Tap("MainFlowView.NextLevel");
+            Engine.Run(1.5f);
+            Assert.True(Loaded("Levels"));
+            Assert.False(Loaded("Game"));
+            Assert.Equal(20, AppController.Instance.CurrentLevel);
         }
 
         [Fact]
@@ -289,7 +326,7 @@ namespace Tests.Water
             Assert.False(Loaded("CompleteStars"));
             Assert.Equal(3, AppController.Instance.GetLevelStars(4));
             Assert.Equal(3, AppController.Instance.CurrentStars);
-            Assert.Equal("3/33", View.starsText.text);
+            Assert.Equal("3/60", View.starsText.text);
             Assert.All(View.stars, s => Assert.Equal(1f, s.alpha));
         }
 
