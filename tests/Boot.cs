@@ -18,10 +18,12 @@ namespace Tests
             Host.Start.Fresh(dataPath);
         }
 
-        // Starts the game as the player does: the start's table and boot on this test's data folder.
+        // Starts the game as the player does: the start's table and boot on this test's data folder. Firebase answers its
+        // dependency check on a thread-pool thread, as on the device: the test goes on once it has.
         protected void Launch()
         {
             Host.Start.Boot(dataPath);
+            RunUntil(() => global::Five.Module.Launcher.FirebaseLauncher.IsInitialized || !Debug.Messages.Contains("Log: [Firebase] CheckDependenciesAsync -> Available"));
         }
 
         // A button press as the player makes it: the handler, then half a second of frames.

@@ -75,7 +75,8 @@ namespace Tests.Water
             LevelsCategoryItem[] chapters = levels.categoryContent.GetComponentsInChildren<LevelsCategoryItem>();
             Assert.Equal(new[] { "1-10", "11-20" }, chapters.Select(c => c.levelText.text));
             Assert.Equal(new[] { "3/30", "0/30" }, chapters.Select(c => c.starText.text));
-            Assert.Equal("3/33", levels.starText.text);
+            Assert.Equal("3/60", levels.starText.text);
+            Assert.All(Enumerable.Range(1, chapters.Length * 10), level => Assert.NotNull(AppController.Instance.LoadLevel("main", level)));
             Assert.False(chapters[0].panelLocked.gameObject.activeSelf);
             Assert.True(chapters[1].panelLocked.gameObject.activeSelf);
             Assert.Equal("24", chapters[1].starNeededText.text);
