@@ -26,6 +26,9 @@ namespace Host
 
         public static Options Settings = new Options();
 
+        // The subscription server's stand-in, started at the first boot that needs it and kept for the process.
+        private static SubscriptionServer.Server subscriptionServer;
+
         // A new process: every static of the game and the stand-ins back to its first value, no objects, no scenes.
         public static void Fresh(string dataPath)
         {
@@ -117,6 +120,7 @@ namespace Host
         {
             Fresh(dataPath);
             Debug.Echo = echo;
+            WWW.urls[Water.AppController.IAPSubscriptionServerURL] = Settings.SubscriptionServer ?? (subscriptionServer ??= new SubscriptionServer.Server()).Url;
             Table.Register();
             UnityEngine.SceneManagement.SceneManager.LoadScene("Main", UnityEngine.SceneManagement.LoadSceneMode.Single);
             Engine.Run(1f);
@@ -228,6 +232,12 @@ namespace Host
                 {
                     text.AppendLine("  " + label.name + ": " + label.text);
                 }
+            }
+            Water.MainController menu = Water.MainController.Instance;
+            if (menu != null)
+            {
+                text.AppendLine("vip: " + string.Join(", ", new[] { menu.panelVIP, menu.panelVIPLoading, menu.panelVIPRetry }
+                    .Where(panel => panel.gameObject.activeInHierarchy).Select(panel => panel.name)));
             }
             Water.AppController app = Water.AppController.Instance;
             text.AppendLine("coins: " + app.Coins + "  hints: " + app.Hints + "  level: " + app.CurrentLevel + "  stars: " + app.CurrentStars);

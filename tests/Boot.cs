@@ -1,7 +1,9 @@
 // What every test starts from: a fresh process state on its own data folder (the tests run one at a time).
 using System;
 using System.IO;
+using Five;
 using UnityEngine;
+using Water;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -11,6 +13,9 @@ namespace Tests
     public abstract class Boot : IDisposable
     {
         protected readonly string dataPath = Path.Combine(Path.GetTempPath(), "water-tests", Guid.NewGuid().ToString("N"));
+
+        // A subscription server that is down: nothing listens on port 1.
+        protected const string ServerDown = "http://127.0.0.1:1/";
 
         protected Boot()
         {
@@ -45,6 +50,15 @@ namespace Tests
                 Engine.Frame();
             }
             return condition();
+        }
+
+        // A subscriber: the test sets the store to paid, buys the weekly subscription, and the server's answer turns VIP on.
+        protected static void Subscribe()
+        {
+            UnityEngine.Purchasing.StoreSimulation.paid = true;
+            IAPManager.Instance.Purchase(AppController.IapId(AppController.IAPSubscriptionWeekly), null);
+            Engine.Run(0.5f);
+            Assert.True(RunUntil(() => AppController.Instance.IsSubscribing && AppController.Instance.CurrentSubscriptionInfoState == AppController.SubscriptionInfoState.Ready));
         }
 
         protected static bool Loaded(string scene)

@@ -13,6 +13,9 @@ namespace UnityEngine
     {
         private static readonly HttpClient client = new HttpClient();
 
+        // The URL to call instead of one the code names, as the start sets it (the subscription server's stand-in).
+        public static readonly Dictionary<string, string> urls = new Dictionary<string, string>();
+
         private readonly CancellationTokenSource cancel = new CancellationTokenSource();
         private volatile bool done;
         private byte[] m_Bytes = new byte[0];
@@ -25,6 +28,7 @@ namespace UnityEngine
 
         public WWW(string url, byte[] postData, Dictionary<string, string> headers)
         {
+            url = urls.GetValueOrDefault(url, url);
             Task.Run(() => Run(url, postData, headers));
         }
 

@@ -63,16 +63,38 @@ namespace Tests.Water
         }
 
         [Fact]
-        public void VipRetriesWhileTheSubscriptionServerCannotBeReached()
+        public void TheVipPanelShowsOnceTheServerAnswersAndOpensTheShopOnItsVipPage()
         {
             Launch();
             MainController main = MainController.Instance;
-            Assert.True(RunUntil(() => main.panelVIPRetry.gameObject.activeSelf));
-            Assert.False(main.panelVIP.gameObject.activeSelf);
+            Assert.True(RunUntil(() => main.panelVIP.gameObject.activeSelf && !main.panelVIPLoading.gameObject.activeSelf));
+            Assert.False(main.panelVIPRetry.gameObject.activeSelf);
             Start.Tap("MainController.AccessVIP");
-            Assert.True(main.panelVIPLoading.gameObject.activeSelf);
-            Assert.Equal(1, UnityEngine.SceneManagement.SceneManager.sceneCount);
-            Assert.True(RunUntil(() => main.panelVIPRetry.gameObject.activeSelf, 30f));
+            Engine.Run(1f);
+            ShopController shop = UnityEngine.Object.FindObjectOfType<ShopController>();
+            Assert.True(shop.tabGroup.gameObject.activeSelf);
+            Assert.True(shop.tabGroup.pages[2].page.gameObject.activeSelf);
+            Assert.Equal("$0.99", shop.vipMonthly.priceText.text);
+            Assert.Equal("150", shop.perkRewardCoinsText.text);
+        }
+
+        // The server is down (503): the boot's request and the one automatic retry fail, then AccessVIP asks again.
+        [Fact]
+        public void VipRetriesWhileTheSubscriptionServerIsDown()
+        {
+            using (LocalServer server = new LocalServer())
+            {
+                server.Route("/", "text/plain", (q, a) => { a.StatusCode = 503; return new byte[0]; });
+                Start.Settings.SubscriptionServer = server.Url;
+                Launch();
+                MainController main = MainController.Instance;
+                Assert.True(RunUntil(() => main.panelVIPRetry.gameObject.activeSelf && server.Hits == 2
+                    && AppController.Instance.CurrentSubscriptionInfoState == AppController.SubscriptionInfoState.Error));
+                Assert.False(main.panelVIP.gameObject.activeSelf);
+                Start.Tap("MainController.AccessVIP");
+                Assert.True(RunUntil(() => main.panelVIPRetry.gameObject.activeSelf && server.Hits == 3));
+                Assert.Equal(1, UnityEngine.SceneManagement.SceneManager.sceneCount);
+            }
         }
 
         [Fact]

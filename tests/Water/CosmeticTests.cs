@@ -287,9 +287,7 @@ namespace Tests.Water
         {
             Launch();
             SecurePrefs.SetBool(AppController.FreePrizeTutorialPrefsKey, true);
-            SecurePrefs.SetBool(AppController.SubscriptionIsSubscribingPrefsKey, true);
-            AlbezaController.Instance.SaveProgress();
-            Launch();
+            Subscribe();
             Remote(("free_prize", "prize_type", 1));
             Assert.Equal(1.3f, AppController.Instance.CoinMultiplier);
             Tap("AppController.NewGacha");

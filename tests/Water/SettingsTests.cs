@@ -3,7 +3,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Albeza;
 using Five;
 using Host;
@@ -133,6 +132,7 @@ namespace Tests.Water
         public void GdprFromTheMenuWalksIntroSettingsAndSadPageThenStoresAndAppliesARefusal()
         {
             Launch();
+            Assert.True(RunUntil(() => global::Five.Module.Launcher.FirebaseLauncher.IsInitialized)); // set on a thread-pool continuation
             MainController main = MainController.Instance;
             Assert.False(main.panelGDPR.gameObject.activeSelf);
             Tap("MainController.ShowGDPR");
@@ -266,28 +266,18 @@ namespace Tests.Water
             AssertNoErrors();
         }
 
-        // VIP needs the subscription server's answer, which cannot be reached here: the test buys the weekly subscription
-        // from the paid store and gives AppController the server's answer (redeem again in an hour); the rest is the game's.
+        // A subscriber's reminder is due when the stand-in server's answer runs out: at the next UTC day.
         [Fact]
         public void PauseWithVipSchedulesTheDailyBonusReminderAndResumeCancelsIt()
         {
             Launch();
-            AppController app = AppController.Instance;
-            FieldInfo running = typeof(AppController).GetField("updateSubscriptionCoroutine", BindingFlags.Instance | BindingFlags.NonPublic);
-            Assert.True(RunUntil(() => app.CurrentSubscriptionInfoState == AppController.SubscriptionInfoState.Error && running.GetValue(app) == null, 30f));
-            UnityEngine.Purchasing.StoreSimulation.paid = true;
-            IAPManager.Instance.Purchase(AppController.IapId(AppController.IAPSubscriptionWeekly), null);
-            Engine.Run(0.5f);
-            SetField(app, "subscriptionInfoData", new AppController.SubscriptionInfoData { d = 1, r = 3600 });
-            SetField(app, "updateSubscriptionLastUpdated", DateTime.UtcNow.Ticks);
-            SetField(app, "subscriptionInfoState", AppController.SubscriptionInfoState.Ready);
-
+            Subscribe();
             Engine.Pause(true);
-            Assert.True(app.IsSubscribing);
             string reminder = Assert.Single(UTNotifications.Manager.Instance.scheduled);
             Assert.EndsWith(Application.productName + " | Claim your VIP daily bonus now!", reminder);
             DateTime due = DateTime.ParseExact(reminder.Substring(2, 16), "yyyy-MM-dd HH:mm", System.Globalization.CultureInfo.InvariantCulture);
-            Assert.InRange(due, DateTime.Now.AddMinutes(58), DateTime.Now.AddMinutes(61));
+            DateTime midnight = DateTime.UtcNow.Date.AddDays(1).ToLocalTime();
+            Assert.InRange(due, midnight.AddMinutes(-2), midnight);
 
             int mark = Debug.Messages.Count;
             Engine.Pause(false);
@@ -295,11 +285,6 @@ namespace Tests.Water
             Assert.Contains("Log: [Notifications] cancelled all", LogSince(mark));
             Assert.Contains("Log: [Notifications] hid all", LogSince(mark));
             AssertNoErrors();
-        }
-
-        private static void SetField(object target, string name, object value)
-        {
-            target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
         }
     }
 }

@@ -1,8 +1,8 @@
 // The shop: tabs, store prices and "was" prices, the coin-pack gift video, watch video for coins, purchases unpaid and
 // paid, remove ads and restore, the VIP subscriber's daily claim, the menu's promo popups and the not-enough-coins popup.
-// The subscription server can't be reached here, so a VIP player is one whose earlier sessions saved what it answered.
 using System;
 using System.Linq;
+using System.Text;
 using Albeza;
 using ButtonRemoveAds = Albeza.UI.ButtonRemoveAds;
 using Five;
@@ -28,21 +28,10 @@ namespace Tests.Water
             Launch();
         }
 
-        // What the subscription server's answers left in the save: VIP offered to this player.
+        // The stand-in subscription server has answered, which offers VIP to this player.
         private static void VipOffered()
         {
-            SecurePrefs.SetBool(AppController.SubscriptionAvailablePrefsKey, true);
-        }
-
-        // ... and a weekly subscriber with today's reward not yet claimed.
-        private static void Subscribed()
-        {
-            VipOffered();
-            SecurePrefs.SetBool(AppController.SubscriptionSubscribedPrefsKey, true);
-            SecurePrefs.SetBool(AppController.SubscriptionIsSubscribingPrefsKey, true);
-            SecurePrefs.SetString(AppController.SubscriptionCurrentIdPrefsKey, Weekly);
-            SecurePrefs.SetInt(AppController.SubscriptionRewardCoinsPrefsKey, 150);
-            SecurePrefs.SetInt(AppController.SubscriptionRewardHintsPrefsKey, 2);
+            Assert.True(RunUntil(() => AppController.Instance.IsSubscriptionEnabled));
         }
 
         private static ShopController OpenShop()
@@ -151,6 +140,7 @@ namespace Tests.Water
         [Fact]
         public void WithoutVipTheShopHasNoTabsAndShowsTheCoinsOnly()
         {
+            Start.Settings.SubscriptionServer = ServerDown;
             Launch();
             ShopController shop = OpenShop();
             Assert.False(shop.tabGroup.gameObject.activeSelf);
@@ -162,6 +152,7 @@ namespace Tests.Water
         [Fact]
         public void ACoinPackPlaysTheGiftVideoForCoinsAndHintsWithAToast()
         {
+            Start.Settings.SubscriptionServer = ServerDown;
             Launch();
             OpenShop();
             Tap("IAPItem.OnClick");
@@ -178,13 +169,11 @@ namespace Tests.Water
         [InlineData(true, 130)]
         public void WatchVideoGivesTheRewardTimesTheVipMultiplierWithAPopupAndSavesIt(bool subscribed, int reward)
         {
-            LaunchAfter(() =>
+            Launch();
+            if (subscribed)
             {
-                if (subscribed)
-                {
-                    Subscribed();
-                }
-            });
+                Subscribe();
+            }
             ShopController shop = OpenShop();
             Assert.Equal("+100 金币", shop.watchVideoRewardText[0].text);
             Tap("ShopController.WatchVideo");
@@ -270,7 +259,7 @@ namespace Tests.Water
         }
 
         [Fact]
-        public void APaidSubscriptionThanksButVipWaitsForTheServerThatCannotBeReached()
+        public void APaidSubscriptionThanksAndTheServersAnswerTurnsVipOn()
         {
             LaunchAfter(VipOffered);
             StoreSimulation.paid = true;
@@ -281,15 +270,17 @@ namespace Tests.Water
             Assert.Equal(Localization.GetText("vip"), MNPopup.Current.title);
             AssertPopup("thank_you_iap");
             Assert.Contains("Log: [IAP] InitiatePurchase " + Weekly + " -> paid", Debug.Messages);
-            Assert.True(RunUntil(() => AppController.Instance.CurrentSubscriptionInfoState == AppController.SubscriptionInfoState.Error, 30f));
-            Assert.False(AppController.Instance.IsSubscribing);
-            Assert.Equal(1f, AppController.Instance.CoinMultiplier);
-            Assert.False(shop.vipWeekly.check.gameObject.activeSelf);
+            Assert.True(RunUntil(() => AppController.Instance.IsSubscribing));
+            Assert.Equal(1.3f, AppController.Instance.CoinMultiplier);
+            ClickTab(shop, 1);
+            ClickTab(shop, 2);
+            Assert.True(shop.vipWeekly.check.gameObject.activeSelf);
         }
 
         [Fact]
         public void RemoveAdsFailsUnpaidAndOncePaidHidesItsButtonsWhileRestoreFindsNothing()
         {
+            Start.Settings.SubscriptionServer = ServerDown;
             Launch();
             ShopController shop = OpenShop();
             GameObject removeAds = shop.panelCoins.GetComponentInChildren<ButtonRemoveAds>().gameObject;
@@ -317,41 +308,44 @@ namespace Tests.Water
             Assert.Equal(0, AppController.Instance.Coins);
         }
 
+        // A test server answers the redeem day; the next day the player comes back to the game, which asks it again.
         [Fact]
-        public void AVipSubscriberClaimsTheDailyCoinsAndHintsOnce()
+        public void AVipSubscriberClaimsTheDailyCoinsAndHintsOnceADay()
         {
-            LaunchAfter(Subscribed);
-            MainController main = MainController.Instance;
-            Assert.True(main.panelVIP.gameObject.activeSelf);
-            Assert.True(main.buttonVIPIcon.gameObject.activeSelf);
-            Assert.True(AlbezaController.Instance.HasRemoveAds);
+            long day = 20000;
+            using (LocalServer server = new LocalServer())
+            {
+                server.Route("/", "application/json", (q, a) => Encoding.UTF8.GetBytes("{\"d\":" + day + ",\"r\":3600}"));
+                Start.Settings.SubscriptionServer = server.Url;
+                Launch();
+                Subscribe();
+                MainController main = MainController.Instance;
+                Assert.True(AlbezaController.Instance.HasRemoveAds);
+                for (int days = 1; days <= 2; days++)
+                {
+                    Assert.True(RunUntil(() => main.buttonVIPIcon.gameObject.activeSelf));
+                    Tap("MainController.AccessVIP");
+                    SubscriptionController screen = UnityEngine.Object.FindObjectOfType<SubscriptionController>();
+                    Assert.True(screen.panelWeeklyIcon.gameObject.activeSelf);
+                    Assert.False(screen.panelMonthlyIcon.gameObject.activeSelf);
+                    Tap("SubscriptionController.ClaimCoins");
+                    Tap("SubscriptionController.ClaimHints");
+                    Assert.Equal(150 * days, AppController.Instance.Coins);
+                    Assert.Equal(2 * days, AppController.Instance.Hints);
+                    Assert.False(main.buttonVIPIcon.gameObject.activeSelf);
 
-            // The server's error leaves the VIP button on retry, so AccessVIP asks again instead of opening the screen.
-            Assert.True(RunUntil(() => main.panelVIPRetry.gameObject.activeSelf, 30f));
-            Tap("MainController.AccessVIP");
-            Assert.False(Loaded("Subscription"));
-
-            SceneManager.LoadScene("Subscription", LoadSceneMode.Additive);
-            Engine.Run(1f);
-            SubscriptionController screen = UnityEngine.Object.FindObjectOfType<SubscriptionController>();
-            Assert.True(screen.panelWeeklyIcon.gameObject.activeSelf);
-            Assert.False(screen.panelMonthlyIcon.gameObject.activeSelf);
-            Assert.True(screen.claimCoinsIcon.gameObject.activeSelf);
-            Tap("SubscriptionController.ClaimCoins");
-            Tap("SubscriptionController.ClaimHints");
-            Assert.Equal(150, AppController.Instance.Coins);
-            Assert.Equal(2, AppController.Instance.Hints);
-            Assert.False(screen.claimCoinsIcon.gameObject.activeSelf);
-            Assert.False(main.buttonVIPIcon.gameObject.activeSelf);
-
-            Tap("SubscriptionController.ClaimCoins");
-            AssertPopup("vip_not_ready");
-            Tap("SubscriptionController.ClaimHints");
-            AssertPopup("vip_not_ready");
-            Assert.Equal(150, AppController.Instance.Coins);
-            Assert.Equal(2, AppController.Instance.Hints);
-            Tap("SubscriptionController.Skip");
-            Assert.False(Loaded("Subscription"));
+                    Tap("SubscriptionController.ClaimCoins");
+                    AssertPopup("vip_not_ready");
+                    Tap("SubscriptionController.ClaimHints");
+                    AssertPopup("vip_not_ready");
+                    Assert.Equal(150 * days, AppController.Instance.Coins);
+                    Tap("SubscriptionController.Skip");
+                    Assert.False(Loaded("Subscription"));
+                    Engine.Pause(true);
+                    day++;
+                    Engine.Pause(false);
+                }
+            }
         }
 
         [Fact]
@@ -367,6 +361,7 @@ namespace Tests.Water
         [Fact]
         public void PromosBeginAtTheThirdSessionAndTakeTurnsAtTheIntervalSkippingBoughtBundles()
         {
+            Start.Settings.SubscriptionServer = ServerDown;
             Launch();
             Launch();
             Assert.Null(PromoShown());
