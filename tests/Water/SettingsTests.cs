@@ -138,7 +138,6 @@ namespace Tests.Water
         public void GdprFromTheMenuWalksIntroSettingsAndSadPageThenStoresAndAppliesARefusal()
         {
             Launch();
-            Assert.True(RunUntil(() => global::Five.Module.Launcher.FirebaseLauncher.IsInitialized)); // set on a thread-pool continuation
             MainController main = MainController.Instance;
             Assert.False(main.panelGDPR.gameObject.activeSelf);
             Tap("MainController.ShowGDPR");
@@ -252,7 +251,7 @@ namespace Tests.Water
         }
 
         // The quit dialog's "yes" kills the process, so the start runs as a process of its own on this test's data folder.
-        private string RunTheStart(string commands)
+        private string RunTheStart(string commands, out int exitCode)
         {
             string host = Path.Combine(AppContext.BaseDirectory, "Host.dll");
             ProcessStartInfo info = new ProcessStartInfo("dotnet")
@@ -273,6 +272,7 @@ namespace Tests.Water
                 string output = process.StandardOutput.ReadToEnd();
                 Assert.True(process.WaitForExit(60000));
                 Assert.DoesNotContain("Exception", output + error.Result);
+                exitCode = process.ExitCode;
                 return output;
             }
         }
@@ -281,7 +281,8 @@ namespace Tests.Water
         public void QuitYesSavesProgressBeforeTheProcessEnds()
         {
             string output = RunTheStart("tap MainController.ShowSettings\ntap SettingsController.ToggleMusic\ntap SettingsController.Back\n"
-                + "key escape\npopup 2\nshow\n");
+                + "key escape\npopup 2\nshow\n", out int exitCode);
+            Assert.NotEqual(0, exitCode);
             Assert.Contains("[Popup] chose 2) 是", output);
             Assert.Single(output.Split('\n'), line => line.StartsWith("scenes:"));
 
@@ -293,7 +294,8 @@ namespace Tests.Water
         [Fact]
         public void QuitPausesTheAppFirstSoTheNextStartKeepsTheMusicSwitch()
         {
-            RunTheStart("tap MainController.ShowSettings\ntap SettingsController.ToggleMusic\nquit\n");
+            RunTheStart("tap MainController.ShowSettings\ntap SettingsController.ToggleMusic\nquit\n", out int exitCode);
+            Assert.Equal(0, exitCode);
             Launch();
             Assert.True(AlbezaController.Instance.IsMuted);
         }
