@@ -24,11 +24,16 @@ namespace Tests
         }
 
         // Starts the game as the player does: the start's table and boot on this test's data folder. Firebase answers its
-        // dependency check on a thread-pool thread, as on the device: the test goes on once it has.
+        // dependency check on a thread-pool thread, as on the device: the test goes on once it has, and the game's clock
+        // waits for it in real time so that it doesn't depend on the machine's speed.
         protected void Launch()
         {
             Host.Start.Boot(dataPath);
-            RunUntil(() => global::Five.Module.Launcher.FirebaseLauncher.IsInitialized || !Debug.Messages.Contains("Log: [Firebase] CheckDependenciesAsync -> Available"));
+            if (!global::Five.Module.Launcher.FirebaseLauncher.IsInitialized && Debug.Messages.Contains("Log: [Firebase] CheckDependenciesAsync -> Available"))
+            {
+                System.Threading.SpinWait.SpinUntil(() => global::Five.Module.Launcher.FirebaseLauncher.IsInitialized, 10000);
+                Engine.Frame();
+            }
         }
 
         // A button press as the player makes it: the handler, then half a second of frames.

@@ -159,15 +159,16 @@ namespace Tests.Albeza
         {
             Launch();
             RemoteVars.Load((collection, id, fallback) => id == "interstitial_delay" ? "5" : fallback);
+            Engine.Run(5f);
             Sdk.ShowInterstitialAd();
             Engine.Run(3f);
             Sdk.ShowInterstitialAd();
-            Assert.Equal(0, Logged(ShowInterstitial));
-            Engine.Run(1.5f);
+            Assert.Equal(1, Logged(ShowInterstitial));
+            Engine.Run(2.5f);
             Sdk.ShowInterstitialAd();
             Sdk.ShowInterstitialAd();
             Engine.Run(0.1f);
-            Assert.Equal(1, Logged(ShowInterstitial));
+            Assert.Equal(2, Logged(ShowInterstitial));
         }
 
         [Fact]
