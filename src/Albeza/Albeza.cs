@@ -112,7 +112,7 @@ namespace Albeza
         static bool isInstantiated;
         static DateTime? instantiateTime;
         static DateTime? lastTrackTime;
-        static float lastUserUpdate;
+        static float lastUserUpdate = -10f;
         static bool isFirstSession;
         
         /// <summary>
@@ -159,6 +159,7 @@ namespace Albeza
         {
             get
             {
+                InitializeSession();
                 long playtime = SecurePrefs.AddLong(PrefsActiveTime, DateTime.UtcNow.Ticks - lastTrackTime.GetValueOrDefault().Ticks);
                 lastTrackTime = DateTime.UtcNow;
                 return playtime;

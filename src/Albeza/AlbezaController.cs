@@ -589,16 +589,16 @@ namespace Albeza
                 FirebaseMessaging.TokenRegistrationOnInitEnabled = analytics;
             }
 
-            try { Analytics.enabled = Analytics.enabled && analytics; }
+            try { Analytics.enabled = analytics; }
             catch (Exception e) { Debug.LogError(e); }
 
-            try { Analytics.deviceStatsEnabled = Analytics.deviceStatsEnabled && analytics; }
+            try { Analytics.deviceStatsEnabled = analytics; }
             catch (Exception e) { Debug.LogError(e); }
 
-            try { Analytics.limitUserTracking = Analytics.limitUserTracking || !analytics; }
+            try { Analytics.limitUserTracking = !analytics; }
             catch (Exception e) { Debug.LogError(e); }
 
-            try { PerformanceReporting.enabled = PerformanceReporting.enabled && analytics; }
+            try { PerformanceReporting.enabled = analytics; }
             catch (MissingMethodException) { }
             catch (Exception e) { Debug.LogError(e); }
 
@@ -1228,7 +1228,11 @@ namespace Albeza
 
         public void ShowInterstitialAd(string unitId, Action callback)
         {
-            if (HasRemoveAds) return;
+            if (HasRemoveAds)
+            {
+                if (callback != null) callback();
+                return;
+            }
 
             // local-based setup
             var isTimeToShowInterstitial = false;
@@ -1283,8 +1287,12 @@ namespace Albeza
                 {
                     interstitialAdCallback = callback;
                     MaxSdkAndroid.ShowInterstitial(unitId);
+                    return;
                 }
             }
+
+            // No ad is shown, so the caller's flow goes on at once.
+            if (callback != null) callback();
         }
 
         public void ShowRewardedAd()
@@ -1376,7 +1384,7 @@ namespace Albeza
         public void ShowRateUs(string urlOrAppId, string title, string message, string rateUs, string decline, string remind, MNPopup.MNPopupAction rateUsCallback, MNPopup.MNPopupAction declineCallback, MNPopup.MNPopupAction remindCallback, MNPopup.MNPopupAction dismissCallback)
         {
             MNRateUsPopup rateUsPopup = new MNRateUsPopup(title, message, rateUs, decline, remind);
-            rateUsPopup.SetAndroidAppUrl("https://play.google.com/store/apps/details?id=" + urlOrAppId);
+            rateUsPopup.SetAndroidAppUrl(urlOrAppId.Contains("://") ? urlOrAppId : "https://play.google.com/store/apps/details?id=" + urlOrAppId);
             rateUsPopup.AddRateUsListener(rateUsCallback);
             rateUsPopup.AddDeclineListener(declineCallback);
             rateUsPopup.AddRemindListener(remindCallback);

@@ -130,7 +130,7 @@ namespace Tests.Albeza
         // ----- ads -----
 
         [Fact]
-        public void InterstitialsOnTheCounterShowEveryThirdCallAndRunTheirCallbackWhenClosed()
+        public void InterstitialsOnTheCounterShowEveryThirdCallAndRunTheCallbackWhenClosedOrNotShown()
         {
             Launch();
             Sdk.interstitialMethod = AlbezaController.InterstitialMethod.Counter;
@@ -148,7 +148,7 @@ namespace Tests.Albeza
                 }
             }
             Assert.Equal(new[] { 3, 6 }, shownAt);
-            Assert.Equal(2, closed);
+            Assert.Equal(7, closed);
             Assert.Equal(new[] { "1", "2" }, Events("player.interstitial").Select(p => p["interstitialOrder"]));
             Assert.Equal(1, Logged("[AppsFlyer] trackRichEvent viewInterstitial.1times"));
             AssertNoErrors();
@@ -227,8 +227,10 @@ namespace Tests.Albeza
             var iap = events.Where(e => e.payload.ContainsKey("iapOrder")).ToList();
             Assert.Equal(new[] { "IAP." + Application.identifier + ".ads.remove", "player.buyIAP" }, iap.Select(e => e.id));
             Assert.All(iap, e => Assert.Equal("1", e.payload["iapOrder"]));
-            Enumerable.Range(0, 6).ToList().ForEach(i => Sdk.ShowInterstitialAd());
+            int goneOn = 0;
+            Enumerable.Range(0, 6).ToList().ForEach(i => Sdk.ShowInterstitialAd(() => goneOn++));
             Assert.Equal(0, Logged(ShowInterstitial));
+            Assert.Equal(6, goneOn);
 
             Launch();
             Assert.True(Sdk.HasRemoveAds);
@@ -261,6 +263,10 @@ namespace Tests.Albeza
         [Fact]
         public void EventsLoggedBeforeTheTrackerIsReadyAreQueuedThenFlushedInOrderAndCountersCarryOn()
         {
+            // Read before the session starts, the active playtime counts from that read.
+            SecurePrefs.Init(null, null);
+            Assert.Equal("0.00", Tracker.PayloadBasic()["playtimeActive"]);
+
             Launch();
             Watch();
             bool ready = false;
@@ -289,7 +295,7 @@ namespace Tests.Albeza
             List<Dictionary<string, string>> updates = new List<Dictionary<string, string>>();
             Tracker.onUserPropertiesReady += updates.Add;
             Engine.Pause(true);
-            Assert.Empty(updates);
+            Assert.Single(updates);
             Engine.Run(9.5f);
             Engine.Pause(true);
             Engine.Pause(false);
