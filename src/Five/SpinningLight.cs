@@ -106,7 +106,7 @@ namespace Five
 				else if (updateType == UpdateType.UnscaledTime)
 				{
 					timebase += Time.unscaledDeltaTime;
-					yield return Wait.ForRealTime(Time.unscaledDeltaTime);
+					yield return null;
 				}
 			}
 
@@ -137,7 +137,7 @@ namespace Five
 				}
 				else if (updateType == UpdateType.UnscaledTime)
 				{
-					yield return Wait.ForRealTime(Time.unscaledDeltaTime);
+					yield return null;
 				}
 			}
 		}

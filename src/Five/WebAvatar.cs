@@ -1,9 +1,10 @@
 /*
  * Shows a remote avatar in a RawImage, using the shared WebRequest singleton. A static cache keeps
- * up to 25 textures, and the oldest is destroyed first. A second static map records URLs whose
- * response was JSON that points to the real image. Setting Url aborts the previous request and
- * shows DefaultTexture. The load then runs when the object is active, or comes from the cache when
- * it isn't. OnEnable loads only while DefaultTexture is showing, which OnDisable restores.
+ * up to 25 textures, and the oldest that no active avatar shows is destroyed first. A second static
+ * map records URLs whose response was JSON that points to the real image. Setting Url aborts the
+ * previous request and shows DefaultTexture. The load then runs when the object is active, or comes
+ * from the cache when it isn't. OnEnable loads only while DefaultTexture is showing, which
+ * OnDisable restores.
  */
 using System;
 using System.Collections.Generic;
@@ -127,8 +128,9 @@ namespace Five
 						if (result.www.responseHeaders["Content-Type"].StartsWith("image/"))
 						{
 							// LoadImageIntoTexture resizes the texture to the real image size, so
-							// 128x128 is only a starting size.
-							var texture = new Texture2D(128, 128, TextureFormat.RGB24, false);
+							// 128x128 is only a starting size. A URL cached meanwhile by another load
+							// keeps its one texture.
+							var texture = cacheDict.ContainsKey(currentUrl) ? cacheDict[currentUrl] : new Texture2D(128, 128, TextureFormat.RGB24, false);
 							result.www.LoadImageIntoTexture(texture);
 							
 							if (go != null)
@@ -136,17 +138,26 @@ namespace Five
 								image.texture = texture;
 							}
 
-							cacheList.Add(currentUrl);
+							if (!cacheList.Contains(currentUrl))
+							{
+								cacheList.Add(currentUrl);
+							}
 
 							cacheDict[currentUrl] = texture;
 
 							// Eviction is first in, first out. With 25 entries cached, a 26th load
-							// removes and destroys the texture of the earliest URL.
+							// removes and destroys the texture of the earliest URL that no active
+							// avatar shows.
 							while (cacheList.Count > MaxCacheAllowed)
 							{
-								var removeKey = cacheList[0];
+								var removeKey = cacheList.Find(key => !Array.Exists(FindObjectsOfType<WebAvatar>(), avatar => avatar.image.texture == cacheDict[key]));
 
-								cacheList.RemoveAt(0);
+								if (removeKey == null)
+								{
+									break;
+								}
+
+								cacheList.Remove(removeKey);
 								DestroyImmediate(cacheDict[removeKey]);
 								cacheDict.Remove(removeKey);
 							}

@@ -96,5 +96,39 @@ namespace Tests.Five
             Assert.Same(direct.image.texture, cached.image.texture);
             Assert.Equal(hits, server.Hits);
         }
+
+        [Fact]
+        public void TwoLoadsOfOneUrlShareATextureAndEvictionSparesTheOneStillShown()
+        {
+            byte[] png = new Texture2D(4, 3).EncodeToPNG();
+            for (int i = 0; i <= 25; i++)
+            {
+                server.Route("/" + i + ".png", "image/png", (q, a) => png);
+            }
+            WebAvatar first = Avatar("0.png");
+            WebAvatar twin = Avatar("0.png");
+            Assert.True(RunUntil(() => first.image.texture != null && twin.image.texture != null));
+            Assert.Same(first.image.texture, twin.image.texture);
+
+            for (int i = 1; i <= 25; i++)
+            {
+                WebAvatar other = Avatar(i + ".png");
+                Assert.True(RunUntil(() => other.image.texture != null));
+                other.gameObject.SetActive(false);
+            }
+            Assert.True(first.image.texture != null);
+            int hits = server.Hits;
+            WebAvatar evicted = Avatar("1.png");
+            Assert.True(RunUntil(() => evicted.image.texture != null));
+            Assert.Equal(hits + 1, server.Hits);
+        }
+
+        private WebAvatar Avatar(string path)
+        {
+            WebAvatar avatar = new GameObject(path).AddComponent<WebAvatar>();
+            avatar.image = avatar.gameObject.AddComponent<RawImage>();
+            avatar.Url = server.Url + path;
+            return avatar;
+        }
     }
 }
