@@ -30,7 +30,7 @@ namespace Water
         {
             this.id = id;
             var cosmeticWater = Cosmetics.GetWater(id);
-            textPrice.text = cosmeticWater.price.ToString();
+            textPrice.text = cosmeticWater.GetPrice().ToString();
             waterColor.color = cosmeticWater.color;
 
             var state = CosmeticController.State.Locked;

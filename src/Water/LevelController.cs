@@ -60,7 +60,8 @@ namespace Water
 
     public void Ready()
     {
-      flow.OnReady();
+      if (flow != null)
+        flow.OnReady();
     }
 
     public void ResetSimulationTimer()

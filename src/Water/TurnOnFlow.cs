@@ -61,7 +61,6 @@ namespace Water
 					SceneSingleton<GameController>.Instance.TryToResetSimulationTimer();
 					lastPower = power;
 				}
-				power -= Time.deltaTime * 100f;
 				view.powerBar.value = power;
 
 				float powerRatio = power / view.powerBar.maxValue;

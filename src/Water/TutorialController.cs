@@ -1,7 +1,7 @@
 /*
  * Runs a tutorial scene: input is blocked, the content pulses, and the skip button stays hidden
  * for skipDelay seconds before scaling in. Input is then restored. Skip, or Escape, unloads the
- * scene this object lives in.
+ * scene this object lives in, and restores input itself when it comes before the skip button.
  */
 using System.Collections;
 using DG.Tweening;
@@ -34,12 +34,16 @@ namespace Water
             buttonSkip.gameObject.SetActive(true);
             buttonSkip.transform.DOScale(1f, 0.2f).SetEase(Ease.OutBack);
 
-            // Input comes back only after the skip button is shown.
+            // Input comes back once the skip button is shown, or at an earlier skip.
             Singleton<AlbezaController>.Instance.EnableInput();
         }
 
         public void Skip()
         {
+            if (!buttonSkip.gameObject.activeSelf)
+            {
+                Singleton<AlbezaController>.Instance.EnableInput();
+            }
             SceneManager.UnloadSceneAsync(gameObject.scene.name);
         }
 

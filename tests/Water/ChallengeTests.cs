@@ -343,9 +343,14 @@ namespace Tests.Water
             int still = 0;
             Assert.True(Until(() => { still = wheel.Power == last ? still + 1 : 0; last = wheel.Power; return last > 50f && still > 30; }, 20f));
             Assert.Equal(200f, view.powerBar.maxValue);
-            Assert.Equal(Mathf.Clamp(wheel.Power - Time.deltaTime * 100f, 0f, 200f), view.powerBar.value, 3);
+            Assert.Equal(Mathf.Clamp(wheel.Power, 0f, 200f), view.powerBar.value, 3);
             Assert.False(bulb.faceSad.activeSelf);
             Assert.True(bulb.faceExcited.activeSelf || bulb.faceHappy.activeSelf);
+            wheel.ResetPower();
+            wheel.AddPower(200f);
+            Engine.Frame();
+            Assert.Equal(200f, view.powerBar.value);
+            Assert.True(bulb.faceHappy.activeSelf);
 
             Assert.True(Until(() => Restarted(first), 30f));
             Assert.False(first != null && first.IsCompleted);

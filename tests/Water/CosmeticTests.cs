@@ -370,15 +370,16 @@ namespace Tests.Water
             AssertNoErrors();
         }
 
-        // The price a buy costs is the live config's cosmetic_water value, not the catalogue's.
+        // The price a water's label shows and a buy costs is the live config's cosmetic_water value, not the catalogue's.
         [Fact]
-        public void ABuyCostsTheRemotePrice()
+        public void ALabelShowsAndABuyCostsTheRemotePrice()
         {
             Launch();
             Remote(("cosmetic_water", "water05", 600));
             AppController.Instance.AddCoins(700, "test");
             Tap("MainController.GotoCosmetic");
             Engine.Run(1f);
+            Assert.Equal("600", Item("water-05").textPrice.text);
             Item("water-05").OnClick();
             Engine.Run(0.5f);
             Assert.Equal(100, AppController.Instance.Coins);

@@ -2,6 +2,7 @@
 // a missed level restarts, and the hint, skip, preview, complete-stars, tutorial, thumbnail and interstitial jobs.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Albeza;
@@ -344,6 +345,16 @@ namespace Tests.Water
             Assert.Equal(tutorial, events.Contains("player.tutorial." + level));
         }
 
+        // Level 1's path lies above the origin: the hint's collider holds the path and no more.
+        [Fact]
+        public void TheHintsColliderFitsItsPath()
+        {
+            Play(1);
+            BoxCollider2D box = UnityEngine.Object.FindObjectOfType<Hint>().boxCollider;
+            Assert.True(box.offset == (HintPath[0] + HintPath[1]) / 2f);
+            Assert.True(box.size == new Vector2(3.5f, 1.12f));
+        }
+
         [Fact]
         public void TheStarsTutorialHoldsDrawingOnLevelTwoUntilSkippedAndComesOnce()
         {
@@ -362,6 +373,22 @@ namespace Tests.Water
             Engine.Run(1f);
             Assert.Equal(2, GameController.Instance.CurrentLevel);
             Assert.False(Loaded("TutorialStars"));
+        }
+
+        [Fact]
+        public void EscapeBeforeTheStarsTutorialsSkipButtonClosesItAndGivesInputBack()
+        {
+            Launch();
+            Engine.Run(2f);
+            AppController.Instance.ChooseLevel("main", 2);
+            Start.Tap("MainController.LoadGame");
+            Assert.True(Until(() => Loaded("TutorialStars"), 1f));
+            Start.Key(KeyCode.Escape);
+            Engine.Run(0.5f);
+            Assert.False(Loaded("TutorialStars"));
+            Assert.True(AlbezaController.Instance.IsInputEnabled);
+            DrawHintPath();
+            Assert.True(DrawController.Instance.InkUsed > 0f);
         }
 
         [Fact]
@@ -394,6 +421,29 @@ namespace Tests.Water
         }
 
         // ----- rules the jobs rest on -----
+
+        // Level text has dot decimals on a device whose culture writes a comma; a level without a flow still gets ready.
+        [Fact]
+        public void ALevelWithoutAFlowReadsItsTextUnderACommaCultureAndGetsReady()
+        {
+            Launch();
+            CultureInfo culture = CultureInfo.CurrentCulture, comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+            comma.NumberFormat.NumberDecimalSeparator = ",";
+            comma.NumberFormat.NumberGroupSeparator = ".";
+            LevelController level = new GameObject("Level").AddComponent<LevelController>();
+            level.Initialize(null);
+            try
+            {
+                CultureInfo.CurrentCulture = comma;
+                level.Deserialize(AppController.Instance.LoadLevel("main", 1).text);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+            Assert.True(level.GetComponentInChildren<Pipe>().transform.position == new Vector3(-1.7f, 3.31f, 0f));
+            level.Ready();
+        }
 
         [Theory]
         [InlineData(4.5f, 3)]

@@ -3,6 +3,7 @@
  * as text, the transform is saved separately, and editor validation is forwarded to
  * OnDataUpdatedInEditor.
  */
+using System.Globalization;
 using UnityEngine;
 
 namespace Water.Items
@@ -27,9 +28,9 @@ namespace Water.Items
       // Expects five space-separated numbers: x, y, z angle in degrees, scale x and scale y. For
       // example, "1.5 -2 90 1 1" gives position (1.5, -2), a 90 degree turn and unit scale.
       string[] split = data.Split(' ');
-      transform.position = new Vector2(float.Parse(split[0]), float.Parse(split[1]));
-      transform.rotation = Quaternion.AngleAxis(float.Parse(split[2]), Vector3.forward);
-      transform.localScale = new Vector3(float.Parse(split[3]), float.Parse(split[4]), 1f);
+      transform.position = new Vector2(float.Parse(split[0], CultureInfo.InvariantCulture), float.Parse(split[1], CultureInfo.InvariantCulture));
+      transform.rotation = Quaternion.AngleAxis(float.Parse(split[2], CultureInfo.InvariantCulture), Vector3.forward);
+      transform.localScale = new Vector3(float.Parse(split[3], CultureInfo.InvariantCulture), float.Parse(split[4], CultureInfo.InvariantCulture), 1f);
     }
 
     public virtual string Serialize()
@@ -40,7 +41,7 @@ namespace Water.Items
     public string SerializeTransform()
     {
       // The angle comes from eulerAngles, so a turn of -90 degrees is saved as 270.
-      return transform.position.x + " " + transform.position.y + " " + transform.rotation.eulerAngles.z + " " + transform.localScale.x + " " + transform.localScale.y;
+      return transform.position.x.ToString(CultureInfo.InvariantCulture) + " " + transform.position.y.ToString(CultureInfo.InvariantCulture) + " " + transform.rotation.eulerAngles.z.ToString(CultureInfo.InvariantCulture) + " " + transform.localScale.x.ToString(CultureInfo.InvariantCulture) + " " + transform.localScale.y.ToString(CultureInfo.InvariantCulture);
     }
   }
 }
