@@ -215,7 +215,7 @@ namespace Water
 			if (panelVIP.gameObject.activeSelf)
 			{
 				int splashCoins = AppController.Instance.GetUnredeemedSubscriptionRewardCoins();
-				int boosterCoins = AppController.Instance.GetUnredeemedSubscriptionRewardCoins();
+				int boosterCoins = AppController.Instance.GetUnredeemedSubscriptionRewardHints();
 				buttonVIPIcon.gameObject.SetActive(splashCoins > 0 || boosterCoins > 0);
 			}
 

@@ -109,8 +109,8 @@ namespace Water
                     builder.Append("D ");
                     builder.Append(hours);
                     builder.Append("H ");
-                    builder.Append(seconds);
-                    builder.Append("S");
+                    builder.Append(minutes);
+                    builder.Append("M");
                 }
                 else
                 {

@@ -37,7 +37,7 @@ namespace Water.Items
 
       public Data(float speed)
       {
-        this.speed = -80f;
+        this.speed = speed;
       }
     }
   }
