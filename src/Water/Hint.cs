@@ -10,7 +10,7 @@ namespace Water
 
         public void SetData(Vector2[] points)
         {
-            Bounds bounds = new Bounds(points[0].ToVector3(), Vector3.zero);
+            Bounds bounds = points.Length > 0 ? new Bounds(points[0].ToVector3(), Vector3.zero) : new Bounds();
 
             Vector3[] positions = new Vector3[points.Length]; // Convert to Vector3 for LineRenderer
             for (int i = 0; i < positions.Length; i++)
