@@ -41,7 +41,7 @@ namespace Water.Items
     public string SerializeTransform()
     {
       // The angle comes from eulerAngles, so a turn of -90 degrees is saved as 270.
-      return transform.position.x.ToString(CultureInfo.InvariantCulture) + " " + transform.position.y.ToString(CultureInfo.InvariantCulture) + " " + transform.rotation.eulerAngles.z.ToString(CultureInfo.InvariantCulture) + " " + transform.localScale.x.ToString(CultureInfo.InvariantCulture) + " " + transform.localScale.y.ToString(CultureInfo.InvariantCulture);
+      return string.Format(CultureInfo.InvariantCulture, "{0} {1} {2} {3} {4}", transform.position.x, transform.position.y, transform.rotation.eulerAngles.z, transform.localScale.x, transform.localScale.y);
     }
   }
 }
