@@ -138,7 +138,7 @@ namespace Five
 								image.texture = texture;
 							}
 
-							if (!cacheList.Contains(currentUrl))
+							if (!cacheDict.ContainsKey(currentUrl))
 							{
 								cacheList.Add(currentUrl);
 							}
@@ -148,9 +148,10 @@ namespace Five
 							// Eviction is first in, first out. With 25 entries cached, a 26th load
 							// removes and destroys the texture of the earliest URL that no active
 							// avatar shows.
+							var avatars = FindObjectsOfType<WebAvatar>();
 							while (cacheList.Count > MaxCacheAllowed)
 							{
-								var removeKey = cacheList.Find(key => !Array.Exists(FindObjectsOfType<WebAvatar>(), avatar => avatar.image.texture == cacheDict[key]));
+								var removeKey = cacheList.Find(key => !Array.Exists(avatars, avatar => avatar.image.texture == cacheDict[key]));
 
 								if (removeKey == null)
 								{
