@@ -40,8 +40,7 @@ namespace Water
                 price = 1000,
                 color = new Color32(148, 210, 66, 255),
             };
-            var water_2 = water;
-            allWaters[1] = water_2;
+            allWaters[1] = water;
 
             water = new CosmeticWater
             {
@@ -49,8 +48,7 @@ namespace Water
                 price = 1000,
                 color = new Color32(255, 255, 0, 255),
             };
-            var water_3 = water;
-            allWaters[2] = water_3;
+            allWaters[2] = water;
 
             water = new CosmeticWater
             {
@@ -58,8 +56,7 @@ namespace Water
                 price = 1000,
                 color = new Color32(253, 177, 60, 255),
             };
-            var water__04 = water;
-            allWaters[3] = water__04;
+            allWaters[3] = water;
 
             water = new CosmeticWater
             {
@@ -67,8 +64,7 @@ namespace Water
                 price = 1000,
                 color = new Color32(253, 85, 60, 255),
             };
-            var water_5 = water;
-            allWaters[4] = water_5;
+            allWaters[4] = water;
 
             water = new CosmeticWater
             {
@@ -76,8 +72,7 @@ namespace Water
                 price = 1000,
                 color = new Color32(178, 179, 178, 255),
             };
-            var water_6 = water;
-            allWaters[5] = water_6;
+            allWaters[5] = water;
 
             water = new CosmeticWater
             {
@@ -85,8 +80,7 @@ namespace Water
                 price = 1000,
                 color = new Color32(52, 51, 52, 255),
             };
-            var water_7 = water;
-            allWaters[6] = water_7;
+            allWaters[6] = water;
 
             water = new CosmeticWater
             {
@@ -94,8 +88,7 @@ namespace Water
                 price = 1000,
                 color = new Color32(198, 76, 195, 255),
             };
-            var water_8 = water;
-            allWaters[7] = water_8;
+            allWaters[7] = water;
 
             water = new CosmeticWater
             {
@@ -103,8 +96,7 @@ namespace Water
                 price = 1000,
                 color = new Color32(255, 89, 159, 255),
             };
-            var water_9 = water;
-            allWaters[8] = water_9;
+            allWaters[8] = water;
 
             water = new CosmeticWater
             {
@@ -112,8 +104,7 @@ namespace Water
                 price = 1000,
                 color = new Color32(181, 110, 41, 255),
             };
-            var water_10 = water;
-            allWaters[9] = water_10;
+            allWaters[9] = water;
 
             water = new CosmeticWater
             {
@@ -121,8 +112,7 @@ namespace Water
                 price = 1000,
                 color = new Color32(79, 80, 255, 255),
             };
-            var water_11 = water;
-            allWaters[10] = water_11;
+            allWaters[10] = water;
 
             water = new CosmeticWater
             {
@@ -130,8 +120,7 @@ namespace Water
                 price = 1000,
                 color = new Color32(0, 212, 198, 255),
             };
-            var water_12 = water;
-            allWaters[11] = water_12;
+            allWaters[11] = water;
 
             water = new CosmeticWater
             {
@@ -139,8 +128,7 @@ namespace Water
                 price = 1000,
                 color = new Color32(0, 158, 85, 255),
             };
-            var water_13 = water;
-            allWaters[12] = water_13;
+            allWaters[12] = water;
 
             water = new CosmeticWater
             {
@@ -148,8 +136,7 @@ namespace Water
                 price = 1000,
                 color = new Color32(159, 122, 255, 255),
             };
-            var water_14 = water;
-            allWaters[13] = water_14;
+            allWaters[13] = water;
 
             water = new CosmeticWater
             {
@@ -157,8 +144,7 @@ namespace Water
                 price = 1000,
                 color = new Color32(236, 79, 99, 255),
             };
-            var water_15 = water;
-            allWaters[14] = water_15;
+            allWaters[14] = water;
 
             allWaters[15] = new CosmeticWater
             {
@@ -260,8 +246,7 @@ namespace Water
                 faceHappy= "emotions_2-02",
                 faceExcited = "emotions_2-01",
             };
-            var glass_0 = glass;
-            allGlasses[0] = glass_0;
+            allGlasses[0] = glass;
 
             glass = new CosmeticGlass
             {
@@ -273,8 +258,7 @@ namespace Water
                 faceHappy= "emotions_dog-02",
                 faceExcited = "emotions_dog-01",
             };
-            var glass_1 = glass;
-            allGlasses[1] = glass_1;
+            allGlasses[1] = glass;
 
             glass = new CosmeticGlass
             {
@@ -286,8 +270,7 @@ namespace Water
                 faceHappy= "emotions_pig-02",
                 faceExcited = "emotions_pig-01",
             };
-            var glass_2 = glass;
-            allGlasses[2] = glass_2;
+            allGlasses[2] = glass;
 
             glass = new CosmeticGlass
             {
@@ -299,8 +282,7 @@ namespace Water
                 faceHappy= "emotions_panda-02",
                 faceExcited = "emotions_panda-01",
             };
-            var glass_3 = glass;
-            allGlasses[3] = glass_3;
+            allGlasses[3] = glass;
 
             glass = new CosmeticGlass
             {
@@ -312,8 +294,7 @@ namespace Water
                 faceHappy = "emotions_cat_1-02",
                 faceExcited = "emotions_cat_1-01",
             };
-            var glass_4 = glass;
-            allGlasses[4] = glass_4;
+            allGlasses[4] = glass;
 
             glass = new CosmeticGlass
             {
@@ -325,8 +306,7 @@ namespace Water
                 faceHappy = "emotions_cat_2-02",
                 faceExcited = "emotions_cat_2-01",
             };
-            var glass_5 = glass;
-            allGlasses[5] = glass_5;
+            allGlasses[5] = glass;
 
             glass = new CosmeticGlass
             {
@@ -338,8 +318,7 @@ namespace Water
                 faceHappy = "emotions_unicorn-02",
                 faceExcited = "emotions_unicorn-01",
             };
-            var glass_6 = glass;
-            allGlasses[6] = glass_6;
+            allGlasses[6] = glass;
 
             glass = new CosmeticGlass
             {
@@ -351,8 +330,7 @@ namespace Water
                 faceHappy = "emotions_person_1-02",
                 faceExcited = "emotions_person_1-01",
             };
-            var glass_7 = glass;
-            allGlasses[7] = glass_7;
+            allGlasses[7] = glass;
 
             glass = new CosmeticGlass
             {
@@ -364,8 +342,7 @@ namespace Water
                 faceHappy = "emotions_person_2-02",
                 faceExcited = "emotions_person_2-01",
             };
-            var glass_8 = glass;
-            allGlasses[8] = glass_8;
+            allGlasses[8] = glass;
 
             glass = new CosmeticGlass
             {
@@ -377,8 +354,7 @@ namespace Water
                 faceHappy = "emotions_person_3-02",
                 faceExcited = "emotions_person_3-01",
             };
-            var glass_9 = glass;
-            allGlasses[9] = glass_9;
+            allGlasses[9] = glass;
 
             glass = new CosmeticGlass
             {
@@ -390,8 +366,7 @@ namespace Water
                 faceHappy = "emotions_squirrel-02",
                 faceExcited = "emotions_squirrel-01",
             };
-            var glass_11 = glass;
-            allGlasses[10] = glass_11;
+            allGlasses[10] = glass;
 
             allGlasses[11] = new CosmeticGlass
             {
@@ -572,8 +547,7 @@ namespace Water
                 resourcesName = "pencil-01",
                 inkColor = Color.black,
             };
-            var pencil_0 = pencil;
-            allPencils[0] = pencil_0;
+            allPencils[0] = pencil;
 
             pencil = new CosmeticPencil
             {
@@ -582,8 +556,7 @@ namespace Water
                 resourcesName = "pencil-02",
                 inkColor = new Color32(74, 101, 165, 255),
             };
-            var pencil_1 = pencil;
-            allPencils[1] = pencil_1;
+            allPencils[1] = pencil;
 
             pencil = new CosmeticPencil
             {
@@ -592,8 +565,7 @@ namespace Water
                 resourcesName = "pencil-03",
                 inkColor = new Color32(121, 49, 118, 255),
             };
-            var pencil_2 = pencil;
-            allPencils[2] = pencil_2;
+            allPencils[2] = pencil;
 
             pencil = new CosmeticPencil
             {
@@ -602,8 +574,7 @@ namespace Water
                 resourcesName = "pencil-04",
                 inkColor = new Color32(50, 74, 170, 255),
             };
-            var pencil_3 = pencil;
-            allPencils[3] = pencil_3;
+            allPencils[3] = pencil;
 
             pencil = new CosmeticPencil
             {
@@ -612,8 +583,7 @@ namespace Water
                 resourcesName = "pencil-05",
                 inkColor = new Color32(0, 116, 145, 255),
             };
-            var pencil_4 = pencil;
-            allPencils[4] = pencil_4;
+            allPencils[4] = pencil;
 
             pencil = new CosmeticPencil
             {
@@ -622,8 +592,7 @@ namespace Water
                 resourcesName = "pencil-06",
                 inkColor = new Color32(23, 130, 92, 255),
             };
-            var pencil_5 = pencil;
-            allPencils[5] = pencil_5;
+            allPencils[5] = pencil;
 
             pencil = new CosmeticPencil
             {
@@ -632,8 +601,7 @@ namespace Water
                 resourcesName = "pencil-07",
                 inkColor = new Color32(222, 33, 34, 255),
             };
-            var pencil_6 = pencil;
-            allPencils[6] = pencil_6;
+            allPencils[6] = pencil;
 
             pencil = new CosmeticPencil
             {
@@ -642,8 +610,7 @@ namespace Water
                 resourcesName = "pencil-08",
                 inkColor = new Color32(231, 33, 118, 255),
             };
-            var pencil_7 = pencil;
-            allPencils[7] = pencil_7;
+            allPencils[7] = pencil;
 
             pencil = new CosmeticPencil
             {
@@ -652,8 +619,7 @@ namespace Water
                 resourcesName = "pencil-09",
                 inkColor = new Color32(239, 90, 38, 255),
             };
-            var pencil_8 = pencil;
-            allPencils[8] = pencil_8;
+            allPencils[8] = pencil;
 
             pencil = new CosmeticPencil
             {
@@ -662,8 +628,7 @@ namespace Water
                 resourcesName = "pencil-10",
                 inkColor = new Color32(140, 97, 57, 255),
             };
-            var pencil_9 = pencil;
-            allPencils[9] = pencil_9;
+            allPencils[9] = pencil;
 
             allPencils[10] = new CosmeticPencil
             {
