@@ -1562,7 +1562,7 @@ namespace Water
         {
             if (!Singleton<AlbezaController>.Instance.IsRewardedAdAvailable)
             {
-                SecurePrefs.AddLong("tracker_click_no_ads", 1);
+                SecurePrefs.AddLong(TkClickNoAds, 1);
             }
             Singleton<AlbezaController>.Instance.ShowRewardedAd(() =>
             {

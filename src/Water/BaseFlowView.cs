@@ -20,7 +20,7 @@ namespace Water
 				public virtual void Home()
 				{
 					SceneSingleton<GameController>.Instance.Home();
-					SecurePrefs.AddLong("tracker_home_push", 1);
+					SecurePrefs.AddLong(AppController.TkHomePush, 1);
 				}
 				public virtual void Retry()
 				{
@@ -28,20 +28,20 @@ namespace Water
 				}
 				public virtual void Gacha()
 				{
-					SecurePrefs.AddLong("tracker_spinwheel_push", 1);
+					SecurePrefs.AddLong(AppController.TkSpinWheelPush, 1);
 					Singleton<AppController>.Instance.ShowRewardedAd(delegate
 					{
 						Singleton<AppController>.Instance.NewGacha();
-						SecurePrefs.AddLong("tracker_spinwheel_watch", 1);
+						SecurePrefs.AddLong(AppController.TkSpinWheelWatch, 1);
 					},"result");
 				}
 				public virtual void GachaBall()
 				{
-					SecurePrefs.AddLong("tracker_gacha_push", 1);
+					SecurePrefs.AddLong(AppController.TkGachaPush, 1);
 					Singleton<AppController>.Instance.ShowRewardedAd(delegate
 					{
 						Singleton<AppController>.Instance.NewGachaBall();
-						SecurePrefs.AddLong("tracker_gacha_watch", 1);
+						SecurePrefs.AddLong(AppController.TkGachaWatch, 1);
 					},"result_gacha_ball");
 				}
 			}

@@ -44,7 +44,7 @@ namespace Water
 
         public void Home()
         {
-            SecurePrefs.AddLong("tracker_home_push", 1);
+            SecurePrefs.AddLong(AppController.TkHomePush, 1);
 
             Singleton<Albeza.AlbezaController>.Instance.DisableInput();
             PanelFade.Show(() =>

@@ -274,17 +274,17 @@ namespace Water
 			}
 			if (promoEvent != null)
 			{
-				if (SecurePrefs.GetString("event_id_popup_shown") != promoEvent.id)
+				if (SecurePrefs.GetString(AppController.EventIdPopupShown) != promoEvent.id)
 				{
 					promoEvent.OnClick();
 					success = true;
 
-					SecurePrefs.SetString("event_id_popup_shown", promoEvent.id);
+					SecurePrefs.SetString(AppController.EventIdPopupShown, promoEvent.id);
 				}
 			}
 			else
 			{
-				SecurePrefs.DeleteKey("event_id_popup_shown");
+				SecurePrefs.DeleteKey(AppController.EventIdPopupShown);
 			}
 
 			if (!success)
@@ -300,17 +300,17 @@ namespace Water
 				}
 				if (promoBundle != null)
 				{
-					if (SecurePrefs.GetString("bundle_id_popup_shown") != promoBundle.id)
+					if (SecurePrefs.GetString(AppController.BundleIdPopupShown) != promoBundle.id)
 					{
 						promoBundle.OnClick();
 						success = true;
 
-						SecurePrefs.SetString("bundle_id_popup_shown", promoBundle.id);
+						SecurePrefs.SetString(AppController.BundleIdPopupShown, promoBundle.id);
 					}
 				}
 				else
 				{
-					SecurePrefs.DeleteKey("bundle_id_popup_shown");
+					SecurePrefs.DeleteKey(AppController.BundleIdPopupShown);
 				}
 			}
 
@@ -330,7 +330,7 @@ namespace Water
 
 				if (promoInfoList.Count > 0)
 				{
-					int promoOrder = SecurePrefs.GetInt("promo_order");
+					int promoOrder = SecurePrefs.GetInt(AppController.PromoOrderPrefsKey);
 					if (promoOrder >= promoInfoList.Count)
 					{
 						promoOrder = 0;
@@ -344,7 +344,7 @@ namespace Water
 						promoOrder = 0;
 					}
 					
-					SecurePrefs.SetInt("promo_order", promoOrder);
+					SecurePrefs.SetInt(AppController.PromoOrderPrefsKey, promoOrder);
 				}
 			}
 
@@ -430,7 +430,7 @@ namespace Water
 		{
 			AppController.Instance.OpenCosmetic();
 
-			SecurePrefs.AddLong("tracker_collection_push", 1);
+			SecurePrefs.AddLong(AppController.TkCollectionPush, 1);
 		}
 
 		public void ShowRateUs()
