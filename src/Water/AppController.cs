@@ -581,15 +581,15 @@ namespace Water
             RemoteVars.Add("iap", "coins.3", 11000);
             RemoteVars.Add("iap", "coins.4", 24000);
             RemoteVars.Add("iap", "bundle.1.coins", 3000);
-            RemoteVars.Add("iap", "bundle.1.hints", LevelsPerChapter);
-            RemoteVars.Add(RatePrefsKey, "level", 33);
-            RemoteVars.Add(RatePrefsKey, "iter", 20);
+            RemoteVars.Add("iap", "bundle.1.hints", 10);
+            RemoteVars.Add("rate", "level", 33);
+            RemoteVars.Add("rate", "iter", 20);
             RemoteVars.Add("ui", "challenge_enabled", 1);
             RemoteVars.Add("ui", "challenge_min_level", 31);
             RemoteVars.Add("shop", "button_watch_order", 1);
             RemoteVars.Add("skip", "mode", 0);
 
-            RemoteVars.Add("interstitial", "min_level", LevelsPerChapter);
+            RemoteVars.Add("interstitial", "min_level", 10);
             RemoteVars.Add("interstitial", "rewarded_delay", 60f);
             RemoteVars.Add("interstitial", "min_session", 0);
             RemoteVars.Add("game", "level_postfix", "_a");
@@ -627,7 +627,7 @@ namespace Water
             RemoteVars.Add("snowman", "finish", 0);
 
             RemoteVars.Add<int>("promo", "min_session", 3);
-            RemoteVars.Add<int>("promo", "min_level", LevelsPerChapter);
+            RemoteVars.Add<int>("promo", "min_level", 10);
             RemoteVars.Add<int>("promo", "interval", 3 * 60); // 3 mins
 
             Events.Init();
