@@ -1043,7 +1043,7 @@ namespace Water
                 return false;
             }
 
-            if (level % 10 == 1)
+            if (level % LevelsPerChapter == 1)
             {
                 return true;
             }
