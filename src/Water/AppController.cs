@@ -1644,13 +1644,13 @@ namespace Water
                 cycle[j] = swapper;
             }
 
-            string[] array = new string[cycle.Count];
+            string[] prizeValues = new string[cycle.Count];
             for (int i = 0; i < cycle.Count; i++)
             {
-                array[i] = ((int)cycle[i]).ToString();
+                prizeValues[i] = ((int)cycle[i]).ToString();
             }
 
-            string result = string.Join(",", array);
+            string result = string.Join(",", prizeValues);
             SecurePrefs.SetString(FreePrizeCyclePrefsKey, result);
             return result;
         }
@@ -1660,8 +1660,8 @@ namespace Water
             if (isOldUser == 1)
             {
                 isOldUser = 2;
-                FreePrizeType[] array = { FreePrizeType.CosmeticWater, FreePrizeType.CosmeticGlass, FreePrizeType.CosmeticPen };
-                return array[UnityEngine.Random.Range(0, array.Length)];
+                FreePrizeType[] cosmeticPrizes = { FreePrizeType.CosmeticWater, FreePrizeType.CosmeticGlass, FreePrizeType.CosmeticPen };
+                return cosmeticPrizes[UnityEngine.Random.Range(0, cosmeticPrizes.Length)];
             }
             else if (isOldUser == 2)
             {
@@ -1672,8 +1672,8 @@ namespace Water
             int mode = RemoteVars.Get<int>("ads", "free_prize_mode");
             if (mode == 1)
             {
-                FreePrizeType[] item = { FreePrizeType.Gacha, FreePrizeType.GachaBall, FreePrizeType.CosmeticWater, FreePrizeType.CosmeticGlass, FreePrizeType.CosmeticPen };
-                return item[UnityEngine.Random.Range(0, item.Length)];
+                FreePrizeType[] prizes = { FreePrizeType.Gacha, FreePrizeType.GachaBall, FreePrizeType.CosmeticWater, FreePrizeType.CosmeticGlass, FreePrizeType.CosmeticPen };
+                return prizes[UnityEngine.Random.Range(0, prizes.Length)];
             }
 
             string cycleStr = SecurePrefs.GetString(FreePrizeCyclePrefsKey);
@@ -1686,12 +1686,12 @@ namespace Water
             List<FreePrizeType> cycle = new List<FreePrizeType>(cycleSplitted.Length);
             for (int i = 0; i < cycleSplitted.Length; i++)
             {
-                int result = 0;
-                if (!int.TryParse(cycleSplitted[i], out result))
+                int prizeValue = 0;
+                if (!int.TryParse(cycleSplitted[i], out prizeValue))
                 {
-                    result = 0;
+                    prizeValue = 0;
                 }
-                cycle.Add((FreePrizeType)result);
+                cycle.Add((FreePrizeType)prizeValue);
             }
 
             int index = SecurePrefs.GetInt(FreePrizeCycleIndexPrefsKey);
