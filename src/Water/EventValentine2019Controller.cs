@@ -40,10 +40,10 @@ namespace Water
 
             progressText.text = Events.GetProgress(eventId, "level") + "/" + Events.GetEvent(eventId).targetValue;
 
-            long finish = System.DateTime.UtcNow.Ticks / System.TimeSpan.TicksPerSecond;
+            long now = System.DateTime.UtcNow.Ticks / System.TimeSpan.TicksPerSecond;
             long start = Events.GetEvent(eventId).GetProgressLong("timestamp");
 
-            long delta = finish - start;
+            long delta = now - start;
 
             if (delta < target)
             {
