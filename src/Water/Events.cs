@@ -37,8 +37,7 @@ namespace Water
         {
             for (int i = 0; i < ts.Count; i++)
             {
-                T t = ts[i];
-                t.SetupRemoteVars();
+                ts[i].SetupRemoteVars();
                 dict.Add(ts[i].id, ts[i]);
             }
         }
