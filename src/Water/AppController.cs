@@ -581,15 +581,15 @@ namespace Water
             RemoteVars.Add("iap", "coins.3", 11000);
             RemoteVars.Add("iap", "coins.4", 24000);
             RemoteVars.Add("iap", "bundle.1.coins", 3000);
-            RemoteVars.Add("iap", "bundle.1.hints", LevelsPerChapter);
-            RemoteVars.Add(RatePrefsKey, "level", 33);
-            RemoteVars.Add(RatePrefsKey, "iter", 20);
+            RemoteVars.Add("iap", "bundle.1.hints", 10);
+            RemoteVars.Add("rate", "level", 33);
+            RemoteVars.Add("rate", "iter", 20);
             RemoteVars.Add("ui", "challenge_enabled", 1);
             RemoteVars.Add("ui", "challenge_min_level", 31);
             RemoteVars.Add("shop", "button_watch_order", 1);
             RemoteVars.Add("skip", "mode", 0);
 
-            RemoteVars.Add("interstitial", "min_level", LevelsPerChapter);
+            RemoteVars.Add("interstitial", "min_level", 10);
             RemoteVars.Add("interstitial", "rewarded_delay", 60f);
             RemoteVars.Add("interstitial", "min_session", 0);
             RemoteVars.Add("game", "level_postfix", "_a");
@@ -627,7 +627,7 @@ namespace Water
             RemoteVars.Add("snowman", "finish", 0);
 
             RemoteVars.Add<int>("promo", "min_session", 3);
-            RemoteVars.Add<int>("promo", "min_level", LevelsPerChapter);
+            RemoteVars.Add<int>("promo", "min_level", 10);
             RemoteVars.Add<int>("promo", "interval", 3 * 60); // 3 mins
 
             Events.Init();
@@ -1043,7 +1043,7 @@ namespace Water
                 return false;
             }
 
-            if (level % 10 == 1)
+            if (level % LevelsPerChapter == 1)
             {
                 return true;
             }
@@ -1562,7 +1562,7 @@ namespace Water
         {
             if (!Singleton<AlbezaController>.Instance.IsRewardedAdAvailable)
             {
-                SecurePrefs.AddLong("tracker_click_no_ads", 1);
+                SecurePrefs.AddLong(TkClickNoAds, 1);
             }
             Singleton<AlbezaController>.Instance.ShowRewardedAd(() =>
             {
@@ -1644,13 +1644,13 @@ namespace Water
                 cycle[j] = swapper;
             }
 
-            string[] array = new string[cycle.Count];
+            string[] prizeValues = new string[cycle.Count];
             for (int i = 0; i < cycle.Count; i++)
             {
-                array[i] = ((int)cycle[i]).ToString();
+                prizeValues[i] = ((int)cycle[i]).ToString();
             }
 
-            string result = string.Join(",", array);
+            string result = string.Join(",", prizeValues);
             SecurePrefs.SetString(FreePrizeCyclePrefsKey, result);
             return result;
         }
@@ -1660,8 +1660,8 @@ namespace Water
             if (isOldUser == 1)
             {
                 isOldUser = 2;
-                FreePrizeType[] array = { FreePrizeType.CosmeticWater, FreePrizeType.CosmeticGlass, FreePrizeType.CosmeticPen };
-                return array[UnityEngine.Random.Range(0, array.Length)];
+                FreePrizeType[] cosmeticPrizes = { FreePrizeType.CosmeticWater, FreePrizeType.CosmeticGlass, FreePrizeType.CosmeticPen };
+                return cosmeticPrizes[UnityEngine.Random.Range(0, cosmeticPrizes.Length)];
             }
             else if (isOldUser == 2)
             {
@@ -1672,8 +1672,8 @@ namespace Water
             int mode = RemoteVars.Get<int>("ads", "free_prize_mode");
             if (mode == 1)
             {
-                FreePrizeType[] item = { FreePrizeType.Gacha, FreePrizeType.GachaBall, FreePrizeType.CosmeticWater, FreePrizeType.CosmeticGlass, FreePrizeType.CosmeticPen };
-                return item[UnityEngine.Random.Range(0, item.Length)];
+                FreePrizeType[] prizes = { FreePrizeType.Gacha, FreePrizeType.GachaBall, FreePrizeType.CosmeticWater, FreePrizeType.CosmeticGlass, FreePrizeType.CosmeticPen };
+                return prizes[UnityEngine.Random.Range(0, prizes.Length)];
             }
 
             string cycleStr = SecurePrefs.GetString(FreePrizeCyclePrefsKey);
@@ -1686,12 +1686,12 @@ namespace Water
             List<FreePrizeType> cycle = new List<FreePrizeType>(cycleSplitted.Length);
             for (int i = 0; i < cycleSplitted.Length; i++)
             {
-                int result = 0;
-                if (!int.TryParse(cycleSplitted[i], out result))
+                int prizeValue = 0;
+                if (!int.TryParse(cycleSplitted[i], out prizeValue))
                 {
-                    result = 0;
+                    prizeValue = 0;
                 }
-                cycle.Add((FreePrizeType)result);
+                cycle.Add((FreePrizeType)prizeValue);
             }
 
             int index = SecurePrefs.GetInt(FreePrizeCycleIndexPrefsKey);
