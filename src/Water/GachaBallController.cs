@@ -111,16 +111,16 @@ namespace Water
             buttonGet.transform.DOScale(0f, .33f).SetEase(Ease.InBack);
             buttonSkip.transform.DOScale(0f, .33f).SetEase(Ease.InBack);
 
-            Sequence waterTransferSequence = DOTween.Sequence();
+            Sequence shakeSequence = DOTween.Sequence();
             for (int i = 0; i < 4; i++)
             {
                 float angle = Random.Range(5f, 10f);
                 float time = Random.Range(.05f, .075f);
                 
-                waterTransferSequence.Append(gachaBox.DORotate(new Vector3(0f, 0f, angle), time));
-                waterTransferSequence.Append(gachaBox.DORotate(new Vector3(0f, 0f, -angle), time));
+                shakeSequence.Append(gachaBox.DORotate(new Vector3(0f, 0f, angle), time));
+                shakeSequence.Append(gachaBox.DORotate(new Vector3(0f, 0f, -angle), time));
             }
-            waterTransferSequence.Append(gachaBox.DORotate(Vector3.zero, .05f));
+            shakeSequence.Append(gachaBox.DORotate(Vector3.zero, .05f));
 
             float width = gachaBalls[0].rect.size.y / 4f;
             float halfWidth = width / 2f;
@@ -165,8 +165,8 @@ namespace Water
 
             rewardedGachaBall.anchoredPosition = gachaBallStartPos.anchoredPosition;
             rewardedGachaBallImage.gameObject.SetActive(true);
-            int sIndex = Random.Range(0, gachaBallSprites.Length);
-            rewardedGachaBallImage.sprite = gachaBallSprites[sIndex]; 
+            int spriteIndex = Random.Range(0, gachaBallSprites.Length);
+            rewardedGachaBallImage.sprite = gachaBallSprites[spriteIndex]; 
             rewardedGachaBall.DOAnchorPos(gachaBallEndPos.anchoredPosition, .75f).SetEase(Ease.OutBounce, 0f).OnComplete(() => isComplete = true);
             while (!isComplete)
                 yield return null;
