@@ -103,19 +103,19 @@ namespace Water
                 rotation -= remainigRotation;
                 newRotationDegree += remainigRotation;
 
-                float tutorialMultiplier = 0;
+                float tutorialAngle = 0;
                 switch (tutorialIndex)
                 {
-                    case 0: tutorialMultiplier = Random.Range(10f, 40f); break;
-                    case 1: tutorialMultiplier = Random.Range(60f, 90f); break;
-                    case 2: tutorialMultiplier = Random.Range(110f, 140f); break;
-                    case 3: tutorialMultiplier = Random.Range(160f, 190f); break;
-                    case 4: tutorialMultiplier = Random.Range(210f, 240f); break;
-                    case 5: tutorialMultiplier = -Random.Range(60f, 90f); break;
-                    case 6: tutorialMultiplier = -Random.Range(10f, 40f); break;
-                    default: tutorialMultiplier = Random.Range(110f, 140f); break;
+                    case 0: tutorialAngle = Random.Range(10f, 40f); break;
+                    case 1: tutorialAngle = Random.Range(60f, 90f); break;
+                    case 2: tutorialAngle = Random.Range(110f, 140f); break;
+                    case 3: tutorialAngle = Random.Range(160f, 190f); break;
+                    case 4: tutorialAngle = Random.Range(210f, 240f); break;
+                    case 5: tutorialAngle = -Random.Range(60f, 90f); break;
+                    case 6: tutorialAngle = -Random.Range(10f, 40f); break;
+                    default: tutorialAngle = Random.Range(110f, 140f); break;
                 }
-                rotation += tutorialMultiplier + startRotation;
+                rotation += tutorialAngle + startRotation;
             }
             
             wheel.DORotate(new Vector3(0f, 0f, rotation), Random.Range(5f, 7f), RotateMode.LocalAxisAdd)
