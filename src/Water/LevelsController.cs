@@ -194,7 +194,7 @@ namespace Water
         private IEnumerator SnapChapter(int chapterUnlocked)
         {
             yield return null;
-            categoryScrollRect.verticalNormalizedPosition = Mathf.Clamp(1.0f - ((float)(chapterUnlocked - 1.5f) / (Singleton<AppController>.Instance.ChapterCount - 1)), 0, 1);
+            categoryScrollRect.verticalNormalizedPosition = Mathf.Clamp(1.0f - ((chapterUnlocked - 1.5f) / (Singleton<AppController>.Instance.ChapterCount - 1)), 0, 1);
         }
 
         private IEnumerator SnapLevel(int levelCompleted)
