@@ -25,25 +25,25 @@ namespace Water
 			this.buttonPrivacy.gameObject.SetActive(false);
 			this.panelSaveLoad.gameObject.SetActive(false);
 
-			GameObject obj = GameObject.Find("Button Rate Us");
-			if (obj != null)
-				obj.SetActive(false);
+			GameObject button = GameObject.Find("Button Rate Us");
+			if (button != null)
+				button.SetActive(false);
 
-			obj = GameObject.Find("Button Facebook");
-			if (obj != null)
-				obj.SetActive(false);
+			button = GameObject.Find("Button Facebook");
+			if (button != null)
+				button.SetActive(false);
 
-			obj = GameObject.Find("Button Instagram");
-			if (obj != null)
-				obj.SetActive(false);
+			button = GameObject.Find("Button Instagram");
+			if (button != null)
+				button.SetActive(false);
 
-			obj = GameObject.Find("Button Language");
-			if (obj != null)
-				obj.SetActive(false);
+			button = GameObject.Find("Button Language");
+			if (button != null)
+				button.SetActive(false);
 
-			obj = GameObject.Find("Button Remove Ads");
-			if (obj != null)
-				obj.SetActive(false);
+			button = GameObject.Find("Button Remove Ads");
+			if (button != null)
+				button.SetActive(false);
 		}
 
 		void Update()

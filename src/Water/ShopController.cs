@@ -76,21 +76,21 @@ namespace Water
 
 			this.Update();
 
-			GameObject obj = GameObject.Find("Watch Video Item");
-            if(obj != null)
-                obj.SetActive(false);
+			GameObject shopItem = GameObject.Find("Watch Video Item");
+            if(shopItem != null)
+                shopItem.SetActive(false);
 
-			obj = GameObject.Find("IAP Bundle Happy");
-			if (obj != null)
-				obj.SetActive(false);
+			shopItem = GameObject.Find("IAP Bundle Happy");
+			if (shopItem != null)
+				shopItem.SetActive(false);
 
-			obj = GameObject.Find("IAP Bundle Super");
-			if (obj != null)
-				obj.SetActive(false);
+			shopItem = GameObject.Find("IAP Bundle Super");
+			if (shopItem != null)
+				shopItem.SetActive(false);
 
-			obj = GameObject.Find("IAP Bundle Snow");
-			if (obj != null)
-				obj.SetActive(false);
+			shopItem = GameObject.Find("IAP Bundle Snow");
+			if (shopItem != null)
+				shopItem.SetActive(false);
 		}
 
 		#endregion
