@@ -67,7 +67,7 @@ namespace Water
                     return;
                 }
 
-                Rect minimumRaySpace = RectToScreenSpace();
+                Rect screenRect = RectToScreenSpace();
 
                 // force thumbnail if gdpr consent is confirmed
                 if (initialized == false)
@@ -86,18 +86,18 @@ namespace Water
                         CrossPromo.Thumbnail.Preload(false);
                         initialized = true;
 
-                        ForceShow(minimumRaySpace);
+                        ForceShow(screenRect);
                         Debug.Log("Cross Promo initialized");
                     }
                 }
 
                 if (initialized)
                 {
-                    if (minimumRaySpace.x != lastRect.x || minimumRaySpace.y != lastRect.y ||
-                        minimumRaySpace.width != lastRect.width || minimumRaySpace.height != lastRect.height ||
+                    if (screenRect.x != lastRect.x || screenRect.y != lastRect.y ||
+                        screenRect.width != lastRect.width || screenRect.height != lastRect.height ||
                         localInitialized == false)
                     {
-                        ForceShow(minimumRaySpace);
+                        ForceShow(screenRect);
                         Debug.Log("Cross Promo adjusted");
                         localInitialized = true;
                     }
