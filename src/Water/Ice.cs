@@ -29,16 +29,16 @@ namespace Water
 
                 SceneSingleton<Spawner>.Instance.UnSpawn(coll.gameObject);
 
-                if (!Singleton<AlbezaController>.Instance.IsSFXMuted && Time.time - sfxDelay > 0.1f)
+                if (!Singleton<AlbezaController>.Instance.IsSFXMuted && Time.time - lastSfxTime > 0.1f)
                 {
                     audioSource.clip = audioClips[Random.Range(0, audioClips.Length)];
                     audioSource.Play();
 
-                    sfxDelay = Time.time;
+                    lastSfxTime = Time.time;
                 }
             }
         }
 
-        private static float sfxDelay = -10f;
+        private static float lastSfxTime = -10f;
     }
 }
