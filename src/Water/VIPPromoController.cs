@@ -86,19 +86,19 @@ namespace Water
 
             // Days left come from integer division of ticks by TicksPerDay, so 2 days 20 hours
             // shows "2".
-            string get = isInitialized ? Localization.GetText("time_remaining", new System.Collections.Generic.Dictionary<string, string>() { { "0", (AppController.Instance.SubscriptionRemainingTime.Ticks / TimeSpan.TicksPerDay).ToString() } }) : Localization.GetText("loading_ellipsis").ToUpper();
+            string durationText = isInitialized ? Localization.GetText("time_remaining", new System.Collections.Generic.Dictionary<string, string>() { { "0", (AppController.Instance.SubscriptionRemainingTime.Ticks / TimeSpan.TicksPerDay).ToString() } }) : Localization.GetText("loading_ellipsis").ToUpper();
 
             if (AppController.Instance.SubscriptionId == AppController.IapId("subscription.happy.weekly"))
             {
-                vipWeekly.MarkSubscribed(get);
+                vipWeekly.MarkSubscribed(durationText);
             }
             else if (AppController.Instance.SubscriptionId == AppController.IapId("subscription.happy.monthly"))
             {
-                vipMonthly.MarkSubscribed(get);
+                vipMonthly.MarkSubscribed(durationText);
             }
             else if (AppController.Instance.SubscriptionId == AppController.IapId("subscription.happy.yearly"))
             {
-                vipYearly.MarkSubscribed(get);
+                vipYearly.MarkSubscribed(durationText);
             }
             
             // The trial text always quotes the weekly product's price.
