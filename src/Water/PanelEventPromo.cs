@@ -53,7 +53,7 @@ namespace Water
                 System.TimeSpan duration = eventItem.GetEventDuration();
                 System.Text.StringBuilder builder = new System.Text.StringBuilder();
 
-                long totalSeconds = System.Convert.ToInt64(Mathf.Max(0, duration.Ticks / 10000000));
+                long totalSeconds = System.Convert.ToInt64(Mathf.Max(0, duration.Ticks / System.TimeSpan.TicksPerSecond));
                 long days = (totalSeconds / 86400);
                 long hours = (totalSeconds / 3600) % 24;
                 long minutes = (totalSeconds % 3600) / 60;
