@@ -176,8 +176,7 @@ namespace Water.Flows.Views
 			{
 				return;
 			}
-			bool flag = Input.GetMouseButton(0);
-			if (flag)
+			if (Input.GetMouseButton(0))
 			{
 				this.playerIdleDuration = 0f;
 				this.buttonHint.transform.DOKill(false);
@@ -198,16 +197,13 @@ namespace Water.Flows.Views
 			{
 				this.panelTimer.gameObject.SetActive(false);
 			}
-			bool flag2 = !SceneSingleton<DrawController>.Instance.IsHintShown && !SceneSingleton<GameController>.Instance.IsCompleted && !this.tutorialHandHint.gameObject.activeSelf;
-			if (flag2)
+			if (!SceneSingleton<DrawController>.Instance.IsHintShown && !SceneSingleton<GameController>.Instance.IsCompleted && !this.tutorialHandHint.gameObject.activeSelf)
 			{
 				this.playerIdleDuration += Time.deltaTime;
-				bool flag3 = this.playerIdleDuration > 10f;
-				if (flag3)
+				if (this.playerIdleDuration > 10f)
 				{
 					Transform transform = this.buttonHint.transform;
-					bool flag4 = !DOTween.IsTweening(transform.transform, false);
-					if (flag4)
+					if (!DOTween.IsTweening(transform.transform, false))
 					{
 						Sequence sequence = DOTween.Sequence();
 						sequence.Append(transform.DOPunchRotation(Vector3.forward * -10f, 0.1f, 10, 1f));
@@ -221,8 +217,7 @@ namespace Water.Flows.Views
 
 		private void UpdateButtonHint()
 		{
-			bool flag = !this.buttonHint.gameObject.activeSelf;
-			if (!flag)
+			if (this.buttonHint.gameObject.activeSelf)
 			{
 				bool flag2 = Singleton<AppController>.Instance.Hints > 0L;
 				this.buttonHintInventory.gameObject.SetActive(flag2);
@@ -230,8 +225,7 @@ namespace Water.Flows.Views
 				this.buttonHintBuy.gameObject.SetActive(activeSelf);
 				this.buttonHintVideo.gameObject.SetActive(!activeSelf && !flag2);
 				this.buttonHintWatchAds.forceEnabled = flag2;
-				bool activeSelf2 = this.tutorialHandHint.gameObject.activeSelf;
-				if (activeSelf2)
+				if (this.tutorialHandHint.gameObject.activeSelf)
 				{
 					this.tutorialHandHint.transform.position = this.buttonHint.transform.position;
 				}
@@ -248,9 +242,8 @@ namespace Water.Flows.Views
 			int num = 86400;
 			long num2 = DateTime.UtcNow.Ticks / 10000000L - Events.GetEvent(this.eventId).GetProgressLong("timestamp");
 			EventItem @event = Events.GetEvent(this.eventId);
-			bool flag = SceneSingleton<GameController>.Instance.CurrentLevel >= @event.targetValue;
 			RectTransform result;
-			if (flag)
+			if (SceneSingleton<GameController>.Instance.CurrentLevel >= @event.targetValue)
 			{
 				this.buttonOk.gameObject.SetActive(true);
 				this.buttonNextLevel.gameObject.SetActive(false);
@@ -259,8 +252,7 @@ namespace Water.Flows.Views
 			else
 			{
 				this.buttonOk.gameObject.SetActive(false);
-				bool flag2 = num2 < (long)num;
-				if (flag2)
+				if (num2 < num)
 				{
 					this.panelNextLevel.gameObject.SetActive(true);
 					this.buttonNextLevel.gameObject.SetActive(false);
@@ -279,13 +271,11 @@ namespace Water.Flows.Views
 		private IEnumerator ResultCoroutine()
 		{
 			Singleton<AlbezaController>.Instance.DisableInput();
-			bool flag2 = !ValentineFlowView.isUserPropertiesInitialized && Tracker.IsReady;
-			if (flag2)
+			if (!ValentineFlowView.isUserPropertiesInitialized && Tracker.IsReady)
 			{
 				Singleton<Tracker>.Instance.UpdateUserProperties();
 				ValentineFlowView.isUserPropertiesInitialized = true;
-				bool isSDKInitialized = SwrveLauncher.IsSDKInitialized;
-				if (isSDKInitialized)
+				if (SwrveLauncher.IsSDKInitialized)
 				{
 					SwrveComponent.Instance.SDK.SendQueuedEvents();
 				}
@@ -302,8 +292,7 @@ namespace Water.Flows.Views
 			{
 				isPanelFadeDone = true;
 				SceneSingleton<DrawController>.Instance.ClearHints();
-				bool hasThumbnailPrefix = !string.IsNullOrEmpty(SceneSingleton<LevelController>.Instance.ThumbnailPrefix);
-				if (hasThumbnailPrefix)
+				if (!string.IsNullOrEmpty(SceneSingleton<LevelController>.Instance.ThumbnailPrefix))
 				{
 					ThumbnailCapturer.Instance.Capture(delegate(Texture2D texture)
 					{
@@ -363,8 +352,7 @@ namespace Water.Flows.Views
 			yield return Wait.For(0.5f);
 			resultButtons.DOScale(1f, 0.3f).SetEase(Ease.OutBack);
 			this.StartCoroutine(this.NextLevelTimerCoroutine());
-			bool flag3 = !this.buttonOk.gameObject.activeSelf;
-			if (flag3)
+			if (!this.buttonOk.gameObject.activeSelf)
 			{
 				yield return Wait.For(1.5f);
 				this.tapToClose.DOScale(1f, 0.3f).SetEase(Ease.OutBack);
@@ -373,14 +361,12 @@ namespace Water.Flows.Views
 			yield return Wait.For(0.1f);
 			for (int i = 0; i < this.animatedTransforms.Length; i++)
 			{
-				bool activeSelf = this.animatedTransforms[i].gameObject.activeSelf;
-				if (activeSelf)
+				if (this.animatedTransforms[i].gameObject.activeSelf)
 				{
 					this.animatedTransforms[i].DOScale(1f, 0.3f).SetEase(Ease.OutBack);
 					yield return Wait.For(0.1f);
 				}
 			}
-			yield break;
 		}
 
 		private IEnumerator NextLevelTimerCoroutine()
@@ -390,8 +376,7 @@ namespace Water.Flows.Views
 			while (this.panelNextLevel.gameObject.activeInHierarchy)
 			{
 				long num2 = DateTime.UtcNow.Ticks / 10000000L - @event.GetProgressLong("timestamp");
-				bool flag = num2 >= (long)num;
-				if (flag)
+				if (num2 >= num)
 				{
 					this.panelNextLevel.gameObject.SetActive(false);
 					this.buttonNextLevel.gameObject.SetActive(true);
@@ -401,22 +386,19 @@ namespace Water.Flows.Views
 				long num4 = num3 / 3600L;
 				long num5 = (num3 % 3600L) / 60L;
 				long num6 = num3 % 60L;
-				bool flag2 = num4 < 10L;
-				if (flag2)
+				if (num4 < 10L)
 				{
 					stringBuilder.Append("0");
 				}
 				stringBuilder.Append(num4);
 				stringBuilder.Append(":");
-				bool flag3 = num5 < 10L;
-				if (flag3)
+				if (num5 < 10L)
 				{
 					stringBuilder.Append("0");
 				}
 				stringBuilder.Append(num5);
 				stringBuilder.Append(":");
-				bool flag4 = num6 < 10L;
-				if (flag4)
+				if (num6 < 10L)
 				{
 					stringBuilder.Append("0");
 				}
@@ -424,42 +406,33 @@ namespace Water.Flows.Views
 				this.panelNextLevelTimerText.text = stringBuilder.ToString();
 				yield return null;
 			}
-			yield break;
 		}
 
 		public void ShowHint()
 		{
-			bool flag = SceneSingleton<DrawController>.Instance.IsHintShown && RemoteVars.Get<int>("skip", "mode") != 2;
-			if (flag)
+			if (SceneSingleton<DrawController>.Instance.IsHintShown && RemoteVars.Get<int>("skip", "mode") != 2)
 			{
-				MNPopup mnpopup = new MNPopup(Localization.GetText("hint", null), Localization.GetText("no_hint", null));
-				string text = Localization.GetText("ok", null);
-				MNPopup mnpopup2 = mnpopup;
-				string text2 = text;
-				mnpopup2.AddAction(text2, delegate()
+				MNPopup popup = new MNPopup(Localization.GetText("hint", null), Localization.GetText("no_hint", null));
+				popup.AddAction(Localization.GetText("ok", null), delegate()
 				{
 				});
-				mnpopup.Show();
+				popup.Show();
 			}
 			else
 			{
-				bool flag2 = SceneSingleton<LevelController>.Instance.Metadata != null;
-				if (flag2)
+				if (SceneSingleton<LevelController>.Instance.Metadata != null)
 				{
-					bool flag3 = Singleton<AppController>.Instance.Hints > 0L;
-					if (flag3)
+					if (Singleton<AppController>.Instance.Hints > 0L)
 					{
 						Singleton<AppController>.Instance.AddHints(-1L, SceneSingleton<GameController>.Instance.CurrentGameClass);
 						this.ShowHintInternal(0);
 					}
 					else
 					{
-						bool flag4 = RemoteVars.Get<int>("hint", "mode") == 0;
-						if (flag4)
+						if (RemoteVars.Get<int>("hint", "mode") == 0)
 						{
 							int num = RemoteVars.Get<int>("hint", "price");
-							bool flag5 = Singleton<AppController>.Instance.Coins >= (long)num;
-							if (flag5)
+							if (Singleton<AppController>.Instance.Coins >= num)
 							{
 								Singleton<AppController>.Instance.AddCoins(-(long)num, "hint");
 								this.ShowHintInternal(num);
@@ -482,14 +455,11 @@ namespace Water.Flows.Views
 				}
 				else
 				{
-					MNPopup mnpopup3 = new MNPopup(Localization.GetText("error", null), Localization.GetText("unknown_error", null));
-					string text3 = Localization.GetText("ok", null);
-					MNPopup mnpopup4 = mnpopup3;
-					string text4 = text3;
-					mnpopup4.AddAction(text4, delegate()
+					MNPopup popup = new MNPopup(Localization.GetText("error", null), Localization.GetText("unknown_error", null));
+					popup.AddAction(Localization.GetText("ok", null), delegate()
 					{
 					});
-					mnpopup3.Show();
+					popup.Show();
 				}
 			}
 		}
@@ -540,8 +510,7 @@ namespace Water.Flows.Views
 		{
 			Singleton<AlbezaController>.Instance.DisableInput();
 			ValentineFlowView.ResetRetryCounter();
-			bool flag = SceneSingleton<GameController>.Instance.CurrentLevel >= Events.GetEvent(this.eventId).targetValue;
-			if (flag)
+			if (SceneSingleton<GameController>.Instance.CurrentLevel >= Events.GetEvent(this.eventId).targetValue)
 			{
 				this.Home();
 			}
@@ -565,8 +534,7 @@ namespace Water.Flows.Views
 			EventItem @event = Events.GetEvent(this.eventId);
 			int num = 86400;
 			long num2 = DateTime.UtcNow.Ticks / 10000000L - @event.GetProgressLong("timestamp");
-			bool flag = num2 < (long)num;
-			if (flag)
+			if (num2 < num)
 			{
 				Singleton<AppController>.Instance.ShowRewardedAd(delegate
 				{
