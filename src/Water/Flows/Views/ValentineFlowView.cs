@@ -105,15 +105,15 @@ namespace Water.Flows.Views
 		{
 			this.panelGame.gameObject.SetActive(true);
 			this.panelResult.gameObject.SetActive(false);
-			string text = Localization.GetText("level_title", new System.Collections.Generic.Dictionary<string, string>
+			string levelTitle = Localization.GetText("level_title", new System.Collections.Generic.Dictionary<string, string>
 			{
 				{
 					"0",
 					SceneSingleton<GameController>.Instance.CurrentLevel.ToString()
 				}
 			});
-			this.resultLevelText.text = text;
-			this.levelText.text = text;
+			this.resultLevelText.text = levelTitle;
+			this.levelText.text = levelTitle;
 			this.tutorialHandHint.gameObject.SetActive(ValentineFlowView.retryCount >= 2 && !GameController.showHintOnRetry && !(SceneSingleton<GameController>.Instance.CurrentLevel > RemoteVars.Get<int>("hint", "hand")));
 			this.buttonHint.gameObject.SetActive(true);
 			this.UpdateButtonHint();
@@ -202,12 +202,12 @@ namespace Water.Flows.Views
 				this.playerIdleDuration += Time.deltaTime;
 				if (this.playerIdleDuration > 10f)
 				{
-					Transform transform = this.buttonHint.transform;
-					if (!DOTween.IsTweening(transform.transform, false))
+					Transform target = this.buttonHint.transform;
+					if (!DOTween.IsTweening(target, false))
 					{
 						Sequence sequence = DOTween.Sequence();
-						sequence.Append(transform.DOPunchRotation(Vector3.forward * -10f, 0.1f, 10, 1f));
-						sequence.Append(transform.DOPunchRotation(Vector3.forward * 10f, 0.1f, 10, 1f));
+						sequence.Append(target.DOPunchRotation(Vector3.forward * -10f, 0.1f, 10, 1f));
+						sequence.Append(target.DOPunchRotation(Vector3.forward * 10f, 0.1f, 10, 1f));
 						sequence.Play<Sequence>();
 						this.playerIdleDuration -= 3f;
 					}
@@ -219,12 +219,12 @@ namespace Water.Flows.Views
 		{
 			if (this.buttonHint.gameObject.activeSelf)
 			{
-				bool flag2 = Singleton<AppController>.Instance.Hints > 0L;
-				this.buttonHintInventory.gameObject.SetActive(flag2);
-				bool activeSelf = RemoteVars.Get<int>("hint", "mode") == 0 && !flag2;
-				this.buttonHintBuy.gameObject.SetActive(activeSelf);
-				this.buttonHintVideo.gameObject.SetActive(!activeSelf && !flag2);
-				this.buttonHintWatchAds.forceEnabled = flag2;
+				bool hasHints = Singleton<AppController>.Instance.Hints > 0L;
+				this.buttonHintInventory.gameObject.SetActive(hasHints);
+				bool buyWithCoins = RemoteVars.Get<int>("hint", "mode") == 0 && !hasHints;
+				this.buttonHintBuy.gameObject.SetActive(buyWithCoins);
+				this.buttonHintVideo.gameObject.SetActive(!buyWithCoins && !hasHints);
+				this.buttonHintWatchAds.forceEnabled = hasHints;
 				if (this.tutorialHandHint.gameObject.activeSelf)
 				{
 					this.tutorialHandHint.transform.position = this.buttonHint.transform.position;
@@ -239,11 +239,11 @@ namespace Water.Flows.Views
 
 		private RectTransform DetermineResultButtons()
 		{
-			int num = 86400;
-			long num2 = DateTime.UtcNow.Ticks / 10000000L - Events.GetEvent(this.eventId).GetProgressLong("timestamp");
-			EventItem @event = Events.GetEvent(this.eventId);
+			int secondsPerDay = 86400;
+			long elapsed = DateTime.UtcNow.Ticks / TimeSpan.TicksPerSecond - Events.GetEvent(this.eventId).GetProgressLong("timestamp");
+			EventItem eventItem = Events.GetEvent(this.eventId);
 			RectTransform result;
-			if (SceneSingleton<GameController>.Instance.CurrentLevel >= @event.targetValue)
+			if (SceneSingleton<GameController>.Instance.CurrentLevel >= eventItem.targetValue)
 			{
 				this.buttonOk.gameObject.SetActive(true);
 				this.buttonNextLevel.gameObject.SetActive(false);
@@ -252,7 +252,7 @@ namespace Water.Flows.Views
 			else
 			{
 				this.buttonOk.gameObject.SetActive(false);
-				if (num2 < num)
+				if (elapsed < secondsPerDay)
 				{
 					this.panelNextLevel.gameObject.SetActive(true);
 					this.buttonNextLevel.gameObject.SetActive(false);
@@ -280,10 +280,10 @@ namespace Water.Flows.Views
 					SwrveComponent.Instance.SDK.SendQueuedEvents();
 				}
 			}
-			long num = SceneSingleton<GameController>.Instance.CurrentLevel;
+			long currentLevel = SceneSingleton<GameController>.Instance.CurrentLevel;
 			EventItem e = Events.GetEvent(this.eventId);
 			e.IncrementProgress("level", 1f, true);
-			e.SetProgressLong("timestamp", DateTime.UtcNow.Ticks / 10000000L, false);
+			e.SetProgressLong("timestamp", DateTime.UtcNow.Ticks / TimeSpan.TicksPerSecond, false);
 			Singleton<AlbezaController>.Instance.DisableInput();
 			yield return Wait.For(2f);
 			bool isPanelFadeDone = false;
@@ -296,7 +296,7 @@ namespace Water.Flows.Views
 				{
 					ThumbnailCapturer.Instance.Capture(delegate(Texture2D texture)
 					{
-						Singleton<AppController>.Instance.SaveLevelPreview(num, texture, SceneSingleton<LevelController>.Instance.ThumbnailPrefix);
+						Singleton<AppController>.Instance.SaveLevelPreview(currentLevel, texture, SceneSingleton<LevelController>.Instance.ThumbnailPrefix);
 						isCaptureDone = true;
 					});
 				}
@@ -331,9 +331,9 @@ namespace Water.Flows.Views
 			}
 			this.ribbonCompleted.alpha = 0f;
 			yield return Wait.For(0.3f);
-			float num2 = this.ribbonCompleted.transform.localScale.x;
+			float scale = this.ribbonCompleted.transform.localScale.x;
 			this.ribbonCompleted.transform.localScale = Vector2.one * 3f;
-			this.ribbonCompleted.transform.DOScale(num2, 0.3f).SetEase(Ease.InQuad).OnComplete(delegate
+			this.ribbonCompleted.transform.DOScale(scale, 0.3f).SetEase(Ease.InQuad).OnComplete(delegate
 			{
 				this.confetti.SetActive(true);
 				Singleton<AlbezaController>.Instance.TriggerTaptic(2f);
@@ -371,38 +371,38 @@ namespace Water.Flows.Views
 
 		private IEnumerator NextLevelTimerCoroutine()
 		{
-			EventItem @event = Events.GetEvent(this.eventId);
-			int num = 86400;
+			EventItem eventItem = Events.GetEvent(this.eventId);
+			int secondsPerDay = 86400;
 			while (this.panelNextLevel.gameObject.activeInHierarchy)
 			{
-				long num2 = DateTime.UtcNow.Ticks / 10000000L - @event.GetProgressLong("timestamp");
-				if (num2 >= num)
+				long elapsed = DateTime.UtcNow.Ticks / TimeSpan.TicksPerSecond - eventItem.GetProgressLong("timestamp");
+				if (elapsed >= secondsPerDay)
 				{
 					this.panelNextLevel.gameObject.SetActive(false);
 					this.buttonNextLevel.gameObject.SetActive(true);
 				}
 				StringBuilder stringBuilder = new StringBuilder();
-				long num3 = Convert.ToInt64(Mathf.Max(0f, (float)((long)num - num2)));
-				long num4 = num3 / 3600L;
-				long num5 = (num3 % 3600L) / 60L;
-				long num6 = num3 % 60L;
-				if (num4 < 10L)
+				long timeLeft = Convert.ToInt64(Mathf.Max(0f, (float)(secondsPerDay - elapsed)));
+				long hours = timeLeft / 3600L;
+				long minutes = (timeLeft % 3600L) / 60L;
+				long seconds = timeLeft % 60L;
+				if (hours < 10L)
 				{
 					stringBuilder.Append("0");
 				}
-				stringBuilder.Append(num4);
+				stringBuilder.Append(hours);
 				stringBuilder.Append(":");
-				if (num5 < 10L)
+				if (minutes < 10L)
 				{
 					stringBuilder.Append("0");
 				}
-				stringBuilder.Append(num5);
+				stringBuilder.Append(minutes);
 				stringBuilder.Append(":");
-				if (num6 < 10L)
+				if (seconds < 10L)
 				{
 					stringBuilder.Append("0");
 				}
-				stringBuilder.Append(num6);
+				stringBuilder.Append(seconds);
 				this.panelNextLevelTimerText.text = stringBuilder.ToString();
 				yield return null;
 			}
@@ -431,11 +431,11 @@ namespace Water.Flows.Views
 					{
 						if (RemoteVars.Get<int>("hint", "mode") == 0)
 						{
-							int num = RemoteVars.Get<int>("hint", "price");
-							if (Singleton<AppController>.Instance.Coins >= num)
+							int price = RemoteVars.Get<int>("hint", "price");
+							if (Singleton<AppController>.Instance.Coins >= price)
 							{
-								Singleton<AppController>.Instance.AddCoins(-(long)num, "hint");
-								this.ShowHintInternal(num);
+								Singleton<AppController>.Instance.AddCoins(-(long)price, "hint");
+								this.ShowHintInternal(price);
 							}
 							else
 							{
@@ -485,11 +485,11 @@ namespace Water.Flows.Views
 			switch (this.rewardType)
 			{
 			case 0:
-				Singleton<AppController>.Instance.AddCoins((long)this.reward, this.eventId);
+				Singleton<AppController>.Instance.AddCoins(this.reward, this.eventId);
 				Singleton<CurrencyEffectController>.Instance.SpawnCoins(this.reward, this.panelReward.transform.position, PanelCoins.Instance);
 				break;
 			case 1:
-				Singleton<AppController>.Instance.AddHints((long)this.reward, this.eventId);
+				Singleton<AppController>.Instance.AddHints(this.reward, this.eventId);
 				Singleton<CurrencyEffectController>.Instance.SpawnHints(this.reward, this.panelReward.transform.position, PanelHints.Instance);
 				break;
 			case 2:
@@ -531,14 +531,14 @@ namespace Water.Flows.Views
 
 		public void NextLevel()
 		{
-			EventItem @event = Events.GetEvent(this.eventId);
-			int num = 86400;
-			long num2 = DateTime.UtcNow.Ticks / 10000000L - @event.GetProgressLong("timestamp");
-			if (num2 < num)
+			EventItem eventItem = Events.GetEvent(this.eventId);
+			int secondsPerDay = 86400;
+			long elapsed = DateTime.UtcNow.Ticks / TimeSpan.TicksPerSecond - eventItem.GetProgressLong("timestamp");
+			if (elapsed < secondsPerDay)
 			{
 				Singleton<AppController>.Instance.ShowRewardedAd(delegate
 				{
-					@event.SetProgressLong("timestamp", 0L, false);
+					eventItem.SetProgressLong("timestamp", 0L, false);
 					this.ForceNextLevel();
 				}, "valentine2019");
 			}
