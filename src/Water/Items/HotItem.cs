@@ -23,7 +23,7 @@ namespace Water.Items
       {
         GameObject steam = SceneSingleton<Spawner>.Instance.Spawn("steam");
         steam.transform.position = coll.contacts[0].point;
-        SceneSingleton<Spawner>.Instance.UnSpawn(coll.gameObject.gameObject);
+        SceneSingleton<Spawner>.Instance.UnSpawn(coll.gameObject);
 
         // Throttle example: a drop arriving 0.3 s after the last sound plays nothing, and the
         // timestamp advances even while effects are muted.

@@ -27,7 +27,7 @@ namespace Water.Items
 
     void LateUpdate()
     {
-      arrow.transform.rotation = Quaternion.identity;
+      arrow.rotation = Quaternion.identity;
     }
 
     [Serializable]

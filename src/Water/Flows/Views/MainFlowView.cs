@@ -197,7 +197,7 @@ namespace Water.Flows.Views
                     {
                         button = panelHintButtonHint.transform;
                     }
-                    if (!DOTween.IsTweening(button.transform))
+                    if (!DOTween.IsTweening(button))
                     {
 
                         Sequence sequence = DOTween.Sequence();

@@ -114,7 +114,7 @@ namespace Water.Flows.Views
 				playerIdleDuration += Time.deltaTime;
 				if (playerIdleDuration > 10) {
 					var target = buttonHint.transform;
-					if (!DOTween.IsTweening(target.transform)) {
+					if (!DOTween.IsTweening(target)) {
 						var sequence = DOTween.Sequence();
 						sequence.Append(target.DOPunchRotation(Vector3.forward * -10, 0.1f, 10, 1));
 						sequence.Append(target.DOPunchRotation(Vector3.forward * 10, 0.1f, 10, 1));
