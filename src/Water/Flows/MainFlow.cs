@@ -66,8 +66,8 @@ namespace Water.Flows
         {
             if (glasses.Count > 0)
             {
-                // count all non empty glass
-                int nonEmptyGlassCount = 0;
+                // count the glasses still simulated (a fallen one is not)
+                int simulatedGlassCount = 0;
                 bool isAllSmileGlass = true;
                 isGlassVolumeChanged = false;
                 
@@ -75,7 +75,7 @@ namespace Water.Flows
                 {
                     if (glasses[i].rb.simulated)
                     {
-                        nonEmptyGlassCount++;
+                        simulatedGlassCount++;
                     }
 
                     if (!glasses[i].IsSmiling)
@@ -102,7 +102,7 @@ namespace Water.Flows
                     }
                 }
                 
-                if (nonEmptyGlassCount == glasses.Count)
+                if (simulatedGlassCount == glasses.Count)
                 {
                     if (isAllSmileGlass)
                     {
