@@ -105,15 +105,15 @@ namespace Water.Flows.Views
 		{
 			this.panelGame.gameObject.SetActive(true);
 			this.panelResult.gameObject.SetActive(false);
-			string text = Localization.GetText("level_title", new System.Collections.Generic.Dictionary<string, string>
+			string levelTitle = Localization.GetText("level_title", new System.Collections.Generic.Dictionary<string, string>
 			{
 				{
 					"0",
 					SceneSingleton<GameController>.Instance.CurrentLevel.ToString()
 				}
 			});
-			this.resultLevelText.text = text;
-			this.levelText.text = text;
+			this.resultLevelText.text = levelTitle;
+			this.levelText.text = levelTitle;
 			this.tutorialHandHint.gameObject.SetActive(ValentineFlowView.retryCount >= 2 && !GameController.showHintOnRetry && !(SceneSingleton<GameController>.Instance.CurrentLevel > RemoteVars.Get<int>("hint", "hand")));
 			this.buttonHint.gameObject.SetActive(true);
 			this.UpdateButtonHint();
@@ -176,8 +176,7 @@ namespace Water.Flows.Views
 			{
 				return;
 			}
-			bool flag = Input.GetMouseButton(0);
-			if (flag)
+			if (Input.GetMouseButton(0))
 			{
 				this.playerIdleDuration = 0f;
 				this.buttonHint.transform.DOKill(false);
@@ -198,20 +197,17 @@ namespace Water.Flows.Views
 			{
 				this.panelTimer.gameObject.SetActive(false);
 			}
-			bool flag2 = !SceneSingleton<DrawController>.Instance.IsHintShown && !SceneSingleton<GameController>.Instance.IsCompleted && !this.tutorialHandHint.gameObject.activeSelf;
-			if (flag2)
+			if (!SceneSingleton<DrawController>.Instance.IsHintShown && !SceneSingleton<GameController>.Instance.IsCompleted && !this.tutorialHandHint.gameObject.activeSelf)
 			{
 				this.playerIdleDuration += Time.deltaTime;
-				bool flag3 = this.playerIdleDuration > 10f;
-				if (flag3)
+				if (this.playerIdleDuration > 10f)
 				{
-					Transform transform = this.buttonHint.transform;
-					bool flag4 = !DOTween.IsTweening(transform.transform, false);
-					if (flag4)
+					Transform target = this.buttonHint.transform;
+					if (!DOTween.IsTweening(target, false))
 					{
 						Sequence sequence = DOTween.Sequence();
-						sequence.Append(transform.DOPunchRotation(Vector3.forward * -10f, 0.1f, 10, 1f));
-						sequence.Append(transform.DOPunchRotation(Vector3.forward * 10f, 0.1f, 10, 1f));
+						sequence.Append(target.DOPunchRotation(Vector3.forward * -10f, 0.1f, 10, 1f));
+						sequence.Append(target.DOPunchRotation(Vector3.forward * 10f, 0.1f, 10, 1f));
 						sequence.Play<Sequence>();
 						this.playerIdleDuration -= 3f;
 					}
@@ -221,17 +217,15 @@ namespace Water.Flows.Views
 
 		private void UpdateButtonHint()
 		{
-			bool flag = !this.buttonHint.gameObject.activeSelf;
-			if (!flag)
+			if (this.buttonHint.gameObject.activeSelf)
 			{
-				bool flag2 = Singleton<AppController>.Instance.Hints > 0L;
-				this.buttonHintInventory.gameObject.SetActive(flag2);
-				bool activeSelf = RemoteVars.Get<int>("hint", "mode") == 0 && !flag2;
-				this.buttonHintBuy.gameObject.SetActive(activeSelf);
-				this.buttonHintVideo.gameObject.SetActive(!activeSelf && !flag2);
-				this.buttonHintWatchAds.forceEnabled = flag2;
-				bool activeSelf2 = this.tutorialHandHint.gameObject.activeSelf;
-				if (activeSelf2)
+				bool hasHints = Singleton<AppController>.Instance.Hints > 0L;
+				this.buttonHintInventory.gameObject.SetActive(hasHints);
+				bool buyWithCoins = RemoteVars.Get<int>("hint", "mode") == 0 && !hasHints;
+				this.buttonHintBuy.gameObject.SetActive(buyWithCoins);
+				this.buttonHintVideo.gameObject.SetActive(!buyWithCoins && !hasHints);
+				this.buttonHintWatchAds.forceEnabled = hasHints;
+				if (this.tutorialHandHint.gameObject.activeSelf)
 				{
 					this.tutorialHandHint.transform.position = this.buttonHint.transform.position;
 				}
@@ -245,12 +239,11 @@ namespace Water.Flows.Views
 
 		private RectTransform DetermineResultButtons()
 		{
-			int num = 86400;
-			long num2 = DateTime.UtcNow.Ticks / 10000000L - Events.GetEvent(this.eventId).GetProgressLong("timestamp");
-			EventItem @event = Events.GetEvent(this.eventId);
-			bool flag = SceneSingleton<GameController>.Instance.CurrentLevel >= @event.targetValue;
+			int secondsPerDay = 86400;
+			long elapsed = DateTime.UtcNow.Ticks / TimeSpan.TicksPerSecond - Events.GetEvent(this.eventId).GetProgressLong("timestamp");
+			EventItem eventItem = Events.GetEvent(this.eventId);
 			RectTransform result;
-			if (flag)
+			if (SceneSingleton<GameController>.Instance.CurrentLevel >= eventItem.targetValue)
 			{
 				this.buttonOk.gameObject.SetActive(true);
 				this.buttonNextLevel.gameObject.SetActive(false);
@@ -259,8 +252,7 @@ namespace Water.Flows.Views
 			else
 			{
 				this.buttonOk.gameObject.SetActive(false);
-				bool flag2 = num2 < (long)num;
-				if (flag2)
+				if (elapsed < secondsPerDay)
 				{
 					this.panelNextLevel.gameObject.SetActive(true);
 					this.buttonNextLevel.gameObject.SetActive(false);
@@ -279,21 +271,19 @@ namespace Water.Flows.Views
 		private IEnumerator ResultCoroutine()
 		{
 			Singleton<AlbezaController>.Instance.DisableInput();
-			bool flag2 = !ValentineFlowView.isUserPropertiesInitialized && Tracker.IsReady;
-			if (flag2)
+			if (!ValentineFlowView.isUserPropertiesInitialized && Tracker.IsReady)
 			{
 				Singleton<Tracker>.Instance.UpdateUserProperties();
 				ValentineFlowView.isUserPropertiesInitialized = true;
-				bool isSDKInitialized = SwrveLauncher.IsSDKInitialized;
-				if (isSDKInitialized)
+				if (SwrveLauncher.IsSDKInitialized)
 				{
 					SwrveComponent.Instance.SDK.SendQueuedEvents();
 				}
 			}
-			long num = SceneSingleton<GameController>.Instance.CurrentLevel;
+			long currentLevel = SceneSingleton<GameController>.Instance.CurrentLevel;
 			EventItem e = Events.GetEvent(this.eventId);
 			e.IncrementProgress("level", 1f, true);
-			e.SetProgressLong("timestamp", DateTime.UtcNow.Ticks / 10000000L, false);
+			e.SetProgressLong("timestamp", DateTime.UtcNow.Ticks / TimeSpan.TicksPerSecond, false);
 			Singleton<AlbezaController>.Instance.DisableInput();
 			yield return Wait.For(2f);
 			bool isPanelFadeDone = false;
@@ -302,12 +292,11 @@ namespace Water.Flows.Views
 			{
 				isPanelFadeDone = true;
 				SceneSingleton<DrawController>.Instance.ClearHints();
-				bool hasThumbnailPrefix = !string.IsNullOrEmpty(SceneSingleton<LevelController>.Instance.ThumbnailPrefix);
-				if (hasThumbnailPrefix)
+				if (!string.IsNullOrEmpty(SceneSingleton<LevelController>.Instance.ThumbnailPrefix))
 				{
 					ThumbnailCapturer.Instance.Capture(delegate(Texture2D texture)
 					{
-						Singleton<AppController>.Instance.SaveLevelPreview(num, texture, SceneSingleton<LevelController>.Instance.ThumbnailPrefix);
+						Singleton<AppController>.Instance.SaveLevelPreview(currentLevel, texture, SceneSingleton<LevelController>.Instance.ThumbnailPrefix);
 						isCaptureDone = true;
 					});
 				}
@@ -342,9 +331,9 @@ namespace Water.Flows.Views
 			}
 			this.ribbonCompleted.alpha = 0f;
 			yield return Wait.For(0.3f);
-			float num2 = this.ribbonCompleted.transform.localScale.x;
+			float scale = this.ribbonCompleted.transform.localScale.x;
 			this.ribbonCompleted.transform.localScale = Vector2.one * 3f;
-			this.ribbonCompleted.transform.DOScale(num2, 0.3f).SetEase(Ease.InQuad).OnComplete(delegate
+			this.ribbonCompleted.transform.DOScale(scale, 0.3f).SetEase(Ease.InQuad).OnComplete(delegate
 			{
 				this.confetti.SetActive(true);
 				Singleton<AlbezaController>.Instance.TriggerTaptic(2f);
@@ -363,8 +352,7 @@ namespace Water.Flows.Views
 			yield return Wait.For(0.5f);
 			resultButtons.DOScale(1f, 0.3f).SetEase(Ease.OutBack);
 			this.StartCoroutine(this.NextLevelTimerCoroutine());
-			bool flag3 = !this.buttonOk.gameObject.activeSelf;
-			if (flag3)
+			if (!this.buttonOk.gameObject.activeSelf)
 			{
 				yield return Wait.For(1.5f);
 				this.tapToClose.DOScale(1f, 0.3f).SetEase(Ease.OutBack);
@@ -373,96 +361,81 @@ namespace Water.Flows.Views
 			yield return Wait.For(0.1f);
 			for (int i = 0; i < this.animatedTransforms.Length; i++)
 			{
-				bool activeSelf = this.animatedTransforms[i].gameObject.activeSelf;
-				if (activeSelf)
+				if (this.animatedTransforms[i].gameObject.activeSelf)
 				{
 					this.animatedTransforms[i].DOScale(1f, 0.3f).SetEase(Ease.OutBack);
 					yield return Wait.For(0.1f);
 				}
 			}
-			yield break;
 		}
 
 		private IEnumerator NextLevelTimerCoroutine()
 		{
-			EventItem @event = Events.GetEvent(this.eventId);
-			int num = 86400;
+			EventItem eventItem = Events.GetEvent(this.eventId);
+			int secondsPerDay = 86400;
 			while (this.panelNextLevel.gameObject.activeInHierarchy)
 			{
-				long num2 = DateTime.UtcNow.Ticks / 10000000L - @event.GetProgressLong("timestamp");
-				bool flag = num2 >= (long)num;
-				if (flag)
+				long elapsed = DateTime.UtcNow.Ticks / TimeSpan.TicksPerSecond - eventItem.GetProgressLong("timestamp");
+				if (elapsed >= secondsPerDay)
 				{
 					this.panelNextLevel.gameObject.SetActive(false);
 					this.buttonNextLevel.gameObject.SetActive(true);
 				}
 				StringBuilder stringBuilder = new StringBuilder();
-				long num3 = Convert.ToInt64(Mathf.Max(0f, (float)((long)num - num2)));
-				long num4 = num3 / 3600L;
-				long num5 = (num3 % 3600L) / 60L;
-				long num6 = num3 % 60L;
-				bool flag2 = num4 < 10L;
-				if (flag2)
+				long timeLeft = Convert.ToInt64(Mathf.Max(0f, (float)(secondsPerDay - elapsed)));
+				long hours = timeLeft / 3600L;
+				long minutes = (timeLeft % 3600L) / 60L;
+				long seconds = timeLeft % 60L;
+				if (hours < 10L)
 				{
 					stringBuilder.Append("0");
 				}
-				stringBuilder.Append(num4);
+				stringBuilder.Append(hours);
 				stringBuilder.Append(":");
-				bool flag3 = num5 < 10L;
-				if (flag3)
+				if (minutes < 10L)
 				{
 					stringBuilder.Append("0");
 				}
-				stringBuilder.Append(num5);
+				stringBuilder.Append(minutes);
 				stringBuilder.Append(":");
-				bool flag4 = num6 < 10L;
-				if (flag4)
+				if (seconds < 10L)
 				{
 					stringBuilder.Append("0");
 				}
-				stringBuilder.Append(num6);
+				stringBuilder.Append(seconds);
 				this.panelNextLevelTimerText.text = stringBuilder.ToString();
 				yield return null;
 			}
-			yield break;
 		}
 
 		public void ShowHint()
 		{
-			bool flag = SceneSingleton<DrawController>.Instance.IsHintShown && RemoteVars.Get<int>("skip", "mode") != 2;
-			if (flag)
+			if (SceneSingleton<DrawController>.Instance.IsHintShown && RemoteVars.Get<int>("skip", "mode") != 2)
 			{
-				MNPopup mnpopup = new MNPopup(Localization.GetText("hint", null), Localization.GetText("no_hint", null));
-				string text = Localization.GetText("ok", null);
-				MNPopup mnpopup2 = mnpopup;
-				string text2 = text;
-				mnpopup2.AddAction(text2, delegate()
+				MNPopup popup = new MNPopup(Localization.GetText("hint", null), Localization.GetText("no_hint", null));
+				popup.AddAction(Localization.GetText("ok", null), delegate()
 				{
 				});
-				mnpopup.Show();
+				popup.Show();
 			}
 			else
 			{
-				bool flag2 = SceneSingleton<LevelController>.Instance.Metadata != null;
-				if (flag2)
+				if (SceneSingleton<LevelController>.Instance.Metadata != null)
 				{
-					bool flag3 = Singleton<AppController>.Instance.Hints > 0L;
-					if (flag3)
+					if (Singleton<AppController>.Instance.Hints > 0L)
 					{
 						Singleton<AppController>.Instance.AddHints(-1L, SceneSingleton<GameController>.Instance.CurrentGameClass);
 						this.ShowHintInternal(0);
 					}
 					else
 					{
-						bool flag4 = RemoteVars.Get<int>("hint", "mode") == 0;
-						if (flag4)
+						if (RemoteVars.Get<int>("hint", "mode") == 0)
 						{
-							int num = RemoteVars.Get<int>("hint", "price");
-							bool flag5 = Singleton<AppController>.Instance.Coins >= (long)num;
-							if (flag5)
+							int price = RemoteVars.Get<int>("hint", "price");
+							if (Singleton<AppController>.Instance.Coins >= price)
 							{
-								Singleton<AppController>.Instance.AddCoins(-(long)num, "hint");
-								this.ShowHintInternal(num);
+								Singleton<AppController>.Instance.AddCoins(-(long)price, "hint");
+								this.ShowHintInternal(price);
 							}
 							else
 							{
@@ -482,14 +455,11 @@ namespace Water.Flows.Views
 				}
 				else
 				{
-					MNPopup mnpopup3 = new MNPopup(Localization.GetText("error", null), Localization.GetText("unknown_error", null));
-					string text3 = Localization.GetText("ok", null);
-					MNPopup mnpopup4 = mnpopup3;
-					string text4 = text3;
-					mnpopup4.AddAction(text4, delegate()
+					MNPopup popup = new MNPopup(Localization.GetText("error", null), Localization.GetText("unknown_error", null));
+					popup.AddAction(Localization.GetText("ok", null), delegate()
 					{
 					});
-					mnpopup3.Show();
+					popup.Show();
 				}
 			}
 		}
@@ -515,11 +485,11 @@ namespace Water.Flows.Views
 			switch (this.rewardType)
 			{
 			case 0:
-				Singleton<AppController>.Instance.AddCoins((long)this.reward, this.eventId);
+				Singleton<AppController>.Instance.AddCoins(this.reward, this.eventId);
 				Singleton<CurrencyEffectController>.Instance.SpawnCoins(this.reward, this.panelReward.transform.position, PanelCoins.Instance);
 				break;
 			case 1:
-				Singleton<AppController>.Instance.AddHints((long)this.reward, this.eventId);
+				Singleton<AppController>.Instance.AddHints(this.reward, this.eventId);
 				Singleton<CurrencyEffectController>.Instance.SpawnHints(this.reward, this.panelReward.transform.position, PanelHints.Instance);
 				break;
 			case 2:
@@ -540,8 +510,7 @@ namespace Water.Flows.Views
 		{
 			Singleton<AlbezaController>.Instance.DisableInput();
 			ValentineFlowView.ResetRetryCounter();
-			bool flag = SceneSingleton<GameController>.Instance.CurrentLevel >= Events.GetEvent(this.eventId).targetValue;
-			if (flag)
+			if (SceneSingleton<GameController>.Instance.CurrentLevel >= Events.GetEvent(this.eventId).targetValue)
 			{
 				this.Home();
 			}
@@ -562,15 +531,14 @@ namespace Water.Flows.Views
 
 		public void NextLevel()
 		{
-			EventItem @event = Events.GetEvent(this.eventId);
-			int num = 86400;
-			long num2 = DateTime.UtcNow.Ticks / 10000000L - @event.GetProgressLong("timestamp");
-			bool flag = num2 < (long)num;
-			if (flag)
+			EventItem eventItem = Events.GetEvent(this.eventId);
+			int secondsPerDay = 86400;
+			long elapsed = DateTime.UtcNow.Ticks / TimeSpan.TicksPerSecond - eventItem.GetProgressLong("timestamp");
+			if (elapsed < secondsPerDay)
 			{
 				Singleton<AppController>.Instance.ShowRewardedAd(delegate
 				{
-					@event.SetProgressLong("timestamp", 0L, false);
+					eventItem.SetProgressLong("timestamp", 0L, false);
 					this.ForceNextLevel();
 				}, "valentine2019");
 			}
