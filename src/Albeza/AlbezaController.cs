@@ -542,11 +542,11 @@ namespace Albeza
             launchers.Add(launcher);
         }
 
-        private void OnTokenReceived(object sender, TokenReceivedEventArgs token)
+        private void OnTokenReceived(object sender, TokenReceivedEventArgs e)
         {
             if (AppsFlyerLauncher.IsLaunched)
             {
-                AppsFlyer.updateServerUninstallToken(token.Token);
+                AppsFlyer.updateServerUninstallToken(e.Token);
             }
         }
 
@@ -1074,7 +1074,7 @@ namespace Albeza
             }
         }
 
-        private void Max_OnInterstitialDismissedEvent(string obj)
+        private void Max_OnInterstitialDismissedEvent(string adUnitId)
         {
             isWatchingAd = false;
             LoadInterstitialAd(true);
@@ -1092,10 +1092,10 @@ namespace Albeza
                     Tracker.PayloadInterstitial()
                 });
 
-            Debug.Log("Max_OnInterstitialDismissedEvent " + obj);
+            Debug.Log("Max_OnInterstitialDismissedEvent " + adUnitId);
         }
 
-        private void Max_OnRewardedVideoClosedEvent(string obj)
+        private void Max_OnRewardedVideoClosedEvent(string adUnitId)
         {
             if (rewardedAdSuccess)
             {
@@ -1108,17 +1108,17 @@ namespace Albeza
             rewardedAdCallback = null;
             isWatchingAd = false;
             LoadRewardedAd(true);
-            Debug.Log("Max_OnRewardedVideoClosedEvent " + obj);
+            Debug.Log("Max_OnRewardedVideoClosedEvent " + adUnitId);
         }
 
-        private void Max_OnRewardedVideoExpiredEvent(string obj)
+        private void Max_OnRewardedVideoExpiredEvent(string adUnitId)
         {
             isWatchingAd = false;
             LoadRewardedAd(true);
-            Debug.Log("Max_OnRewardedVideoExpiredEvent " + obj);
+            Debug.Log("Max_OnRewardedVideoExpiredEvent " + adUnitId);
         }
 
-        private void Max_OnRewardedVideoReceivedRewardEvent(string arg1, MaxSdkBase.Reward reward)
+        private void Max_OnRewardedVideoReceivedRewardEvent(string adUnitId, MaxSdkBase.Reward reward)
         {
             rewardedAdSuccess = true;
 
@@ -1131,28 +1131,28 @@ namespace Albeza
                         ),
                 });
 
-            Debug.Log("Max_OnRewardedVideoReceivedRewardEvent " + arg1);
+            Debug.Log("Max_OnRewardedVideoReceivedRewardEvent " + adUnitId);
         }
 
-        private void Max_OnRewardedVideoFailedEvent(string obj1, int obj2)
+        private void Max_OnRewardedVideoFailedEvent(string adUnitId, int errorCode)
         {
             isWatchingAd = false;
             Invoke("LoadRewardedAd", 5f);
-            Debug.Log("Max_OnRewardedVideoFailedEvent " + obj1 + " " + obj2);
+            Debug.Log("Max_OnRewardedVideoFailedEvent " + adUnitId + " " + errorCode);
         }
 
-        private void Max_OnRewardedVideoLoadedEvent(string obj)
+        private void Max_OnRewardedVideoLoadedEvent(string adUnitId)
         {
-            Debug.Log("Max_OnRewardedVideoLoadedEvent " + obj);
+            Debug.Log("Max_OnRewardedVideoLoadedEvent " + adUnitId);
         }
 
-        private void Max_OnRewardedVideoShownEvent(string obj)
+        private void Max_OnRewardedVideoShownEvent(string adUnitId)
         {
             isWatchingAd = true;
-            Debug.Log("Max_OnRewardedVideoShownEvent " + obj);
+            Debug.Log("Max_OnRewardedVideoShownEvent " + adUnitId);
         }
 
-        private void Max_OnInterstitialLoadedEvent(string obj)
+        private void Max_OnInterstitialLoadedEvent(string adUnitId)
         {
             Tracker.Instance.Log(
                 "player.requestInterstitial",
@@ -1161,45 +1161,45 @@ namespace Albeza
                     Tracker.PayloadRequestInterstitial(),
                 });
 
-            Debug.Log("Max_OnInterstitialLoadedEvent " + obj);
+            Debug.Log("Max_OnInterstitialLoadedEvent " + adUnitId);
         }
 
-        private void Max_OnInterstitialShownEvent(string obj)
+        private void Max_OnInterstitialShownEvent(string adUnitId)
         {
             isWatchingAd = true;
-            Debug.Log("Max_OnInterstitialShownEvent " + obj);
+            Debug.Log("Max_OnInterstitialShownEvent " + adUnitId);
         }
 
-        private void Max_OnInterstitialLoadFailedEvent(string obj, int arg1)
+        private void Max_OnInterstitialLoadFailedEvent(string adUnitId, int errorCode)
         {
             Invoke("LoadInterstitialAd", 5f);
-            Debug.Log("Max_OnInterstitialLoadFailedEvent " + obj + " " + arg1);
+            Debug.Log("Max_OnInterstitialLoadFailedEvent " + adUnitId + " " + errorCode);
         }
 
-        private void Max_OnAdLoadedEvent(string arg1)
+        private void Max_OnAdLoadedEvent(string adUnitId)
         {
-            if (arg1 == maxInterstitialAdUnitId)
+            if (adUnitId == maxInterstitialAdUnitId)
             {
-                Max_OnInterstitialLoadedEvent(arg1);
+                Max_OnInterstitialLoadedEvent(adUnitId);
                 return;
             }
             isBannerAdLoaded = true;
             isBannerAdVisible = true;
             if (HasRemoveAds)
             {
-                HideBannerAd(arg1);
+                HideBannerAd(adUnitId);
                 isBannerAdCreated = false;
                 isBannerAdLoaded = false;
                 isBannerAdVisible = false;
             }
-            Debug.Log("Max_OnAdLoadedEvent " + arg1);
+            Debug.Log("Max_OnAdLoadedEvent " + adUnitId);
         }
 
-        private void Max_OnAdFailedEvent(string arg1, int arg2)
+        private void Max_OnAdFailedEvent(string adUnitId, int errorCode)
         {
             isBannerAdLoaded = false;
             isBannerAdVisible = false;
-            Debug.Log("Max_OnAdFailedEvent " + arg1 + " " + arg2);
+            Debug.Log("Max_OnAdFailedEvent " + adUnitId + " " + errorCode);
         }
 
         public bool IsInterstitialAdAvailable
