@@ -489,7 +489,7 @@ namespace Albeza
 
                     if (!isAppsFlyerTrackAppLaunchCalled && AppsFlyerLauncher.IsLaunched)
                     {
-                        bool isReady = true;
+                        bool isCustomerUserIdSet = true;
                         if (SwrveLauncher.IsLaunched && SwrveLauncher.IsSDKInitialized)
                         {
                             AppsFlyer.setCustomerUserID(SwrveComponent.Instance.SDK.UserId);
@@ -497,9 +497,9 @@ namespace Albeza
                         }
                         else
                         {
-                            isReady = false;
+                            isCustomerUserIdSet = false;
                         }
-                        if (isReady)
+                        if (isCustomerUserIdSet)
                         {
                             isAppsFlyerTrackAppLaunchCalled = true;
                             Debug.Log("AppsFlyer.trackAppLaunch");
