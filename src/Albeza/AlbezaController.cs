@@ -174,7 +174,7 @@ namespace Albeza
         {
             base.Awake();
 
-            if (Singleton<AlbezaController>.Instance != this)
+            if (Instance != this)
             {
                 return;
             }
