@@ -397,8 +397,8 @@ namespace Albeza
             swrveConfig.AndroidPushNotificationLargeIconId = "__default_profile_large";
             swrveConfig.AndroidPushNotificationMaterialIconId = "__default_profile";
             swrveLauncher = new SwrveLauncher(
-                0,
-                "YOUR_SWRVE_API_KEY",
+                AlbezaSettings.SwrveAppId,
+                AlbezaSettings.SwrveApiKey,
                 swrveConfig,
                 this,
                 delegate ()
