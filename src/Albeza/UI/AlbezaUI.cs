@@ -65,10 +65,10 @@ namespace Albeza.UI
 			onUpdate += OnUpdate;
 			// GameObject.Find only returns active objects, so "Button No Ads" is hidden only if it
 			// is active when this button is enabled.
-			var tran = GameObject.Find("Button No Ads");
-			if (tran != null)
+			var noAdsButton = GameObject.Find("Button No Ads");
+			if (noAdsButton != null)
 			{
-				tran.SetActive(false);
+				noAdsButton.SetActive(false);
 			}
 			
 		}
