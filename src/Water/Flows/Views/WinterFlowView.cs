@@ -191,8 +191,8 @@ namespace Water.Flows.Views
 			DrawController.Instance.ClearLines();
 			LevelController.Instance.gameObject.SetActive(false);
 
-			var classInfo = Events.GetEvent(eventId);
-			if (currentLevel >= classInfo.targetValue) {
+			var eventItem = Events.GetEvent(eventId);
+			if (currentLevel >= eventItem.targetValue) {
 				buttonOk.gameObject.SetActive(true);
 				buttonNextLevel.gameObject.SetActive(false);
 				buttonOk.transform.localScale = Vector3.zero;
@@ -235,7 +235,7 @@ namespace Water.Flows.Views
 			yield return Wait.For(0.5f);
 			
 			// Button
-			if (currentLevel >= classInfo.targetValue) {
+			if (currentLevel >= eventItem.targetValue) {
 				buttonOk.DOScale(1.0f, 0.3f).SetEase(Ease.OutBack);
 			} else {
 				buttonNextLevel.DOScale(1.0f, 0.3f).SetEase(Ease.OutBack);
@@ -327,12 +327,12 @@ namespace Water.Flows.Views
 			Singleton<AlbezaController>.Instance.SaveProgress();
 			yield return Wait.For(1.5f);
 
-			var classInfo = Events.GetEvent(eventId);
+			var eventItem = Events.GetEvent(eventId);
 			var currentLevel = GameController.Instance.CurrentLevel;
 
 			ResetRetryCounter();
 
-			if (currentLevel >= classInfo.targetValue) {
+			if (currentLevel >= eventItem.targetValue) {
 				Home();
 			} else {
 				AppController.Instance.ShowInterstitialAd();
