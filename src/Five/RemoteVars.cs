@@ -83,12 +83,12 @@ namespace Five
             if (text != null)
             {
                 text = text.Trim();
-                bool flag;
+                bool boolean;
                 long whole;
                 double real;
-                if (bool.TryParse(text, out flag))
+                if (bool.TryParse(text, out boolean))
                 {
-                    value = flag;
+                    value = boolean;
                 }
                 else if (long.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out whole))
                 {
